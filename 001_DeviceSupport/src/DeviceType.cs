@@ -12,6 +12,7 @@ namespace DeviceSupport
         TalvoRoHandheld2,
         JalnovelHandheld2,
         QwaveUart,
+        NodNano,
         Unknown,
     }
 }

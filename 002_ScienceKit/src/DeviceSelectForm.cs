@@ -216,7 +216,7 @@ namespace ScienceKit
         /// classes must have a <c>SearchDevices</c> static method, either without arguments or with only one
         /// (boolean) argument (by convention called <c>AutoScan</c>).
         /// The methods should return a <c>Device</c> array.</param>
-        public DeviceSelectForm(Type[] DeviceClasses)
+        public DeviceSelectForm(params Type[] DeviceClasses)
         {
             // The flag stays set while device classes are inspected, so that the checkbox handler
             // and WndProc do not start a search before the arrays are filled.

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Printing;
 using PdfSharp.Drawing;
+using PdfSharp.Fonts;
 using PdfSharp.Pdf;
 
 namespace ScienceKit
@@ -44,6 +45,8 @@ namespace ScienceKit
         /// <param name="height">Height of the page in points</param>
         public void Start(float width, float height)
         {
+            if (GlobalFontSettings.FontResolver == null)
+                GlobalFontSettings.FontResolver = new DejaVuFontResolver();
             pdf = new PdfDocument();
             pdf.Info.Title = "Exported diagram";
             PdfPage page = pdf.AddPage();
@@ -71,6 +74,8 @@ namespace ScienceKit
             // No document is owned here, so FinishPDF will not save anything. Finish and FinishPDF
             // still dispose the graphics passed in.
             pdf = null;
+            if (GlobalFontSettings.FontResolver == null)
+                GlobalFontSettings.FontResolver = new DejaVuFontResolver();
             gfx = graphics;
             // Requires graphics created from a PDF page, because the size is read from that page.
             bmWidth = (int)gfx.PdfPage.Width;
@@ -107,11 +112,22 @@ namespace ScienceKit
                 pdf.Dispose();
         }
 
+        // System.Drawing pens and solid brushes as their PDFsharp equivalents.
+        private static XPen XP(Pen pen)
+        {
+            return new XPen(XColor.FromArgb(pen.Color.ToArgb()), pen.Width);
+        }
+
+        private static XBrush XB(Brush brush)
+        {
+            return new XSolidBrush(XColor.FromArgb(((SolidBrush)brush).Color.ToArgb()));
+        }
+
         //workaround for PdfSharp.2.0 which does not support the Unicode option 'always_embed'.
-        private void DrawStringWorkaround(string s, XBrush brush, double x, double y)
+        private void DrawStringWorkaround(string s, Brush brush, double x, double y)
         {
             //Unfortunately the coodinate system is a bit difference with regard to regular GDI+ graphics in .NET.
-            gfx.DrawString(s, font, brush, x, y + (gfx.MeasureString(s,font).Height * 0.8));        //0.8 for correct scaling of PDF compared to GDI
+            gfx.DrawString(s, font, XB(brush), x, y + (gfx.MeasureString(s,font).Height * 0.8));        //0.8 for correct scaling of PDF compared to GDI
         }
 
         /// <summary>
@@ -122,8 +138,8 @@ namespace ScienceKit
             // Ticks are drawn inward from both the bottom and the top border, each TickLength
             // long.
             float xp = CoordToScreenX(xd);
-            gfx.DrawLine(axisPen, xp, bmHeight - borderBottom, xp, bmHeight - borderBottom - TickLength);
-            gfx.DrawLine(axisPen, xp, borderTop, xp, borderTop + TickLength);
+            gfx.DrawLine(XP(axisPen), xp, bmHeight - borderBottom, xp, bmHeight - borderBottom - TickLength);
+            gfx.DrawLine(XP(axisPen), xp, borderTop, xp, borderTop + TickLength);
             // Label centred on the tick, 3 points below the bottom border.
             if (TickLabel != null)
                 DrawStringWorkaround(TickLabel, axisBrush, xp - gfx.MeasureString(TickLabel, font).Width / 2, bmHeight - borderBottom + 3);
@@ -136,8 +152,8 @@ namespace ScienceKit
         {
             float yp = CoordToScreenY(yd);
             // Ticks are drawn inward from both the left and the right border.
-            gfx.DrawLine(axisPen, borderLeft + TickLength, yp, borderLeft, yp);
-            gfx.DrawLine(axisPen, bmWidth - borderRight - TickLength, yp, bmWidth - borderRight, yp);
+            gfx.DrawLine(XP(axisPen), borderLeft + TickLength, yp, borderLeft, yp);
+            gfx.DrawLine(XP(axisPen), bmWidth - borderRight - TickLength, yp, bmWidth - borderRight, yp);
             if (TickLabel != null)
             {
                 XSize si = gfx.MeasureString(TickLabel, font);
@@ -162,11 +178,11 @@ namespace ScienceKit
                 br = new SolidBrush(BackColor);
             // The four strips fill everything outside the plot rectangle. Top and bottom span the
             // full width; left and right span only between them.
-            gfx.DrawRectangle(br, 0, 0, bmWidth, borderTop);
-            gfx.DrawRectangle(br, 0, bmHeight - borderBottom, bmWidth, borderBottom);
-            gfx.DrawRectangle(br, 0, borderTop, borderLeft, bmHeight - borderTop - borderBottom);
-            gfx.DrawRectangle(br, bmWidth - borderRight, borderTop, borderRight, bmHeight - borderTop - borderBottom);
-            gfx.DrawRectangle(axisPen, borderLeft, borderTop, bmWidth - borderLeft - borderRight, bmHeight - borderTop - borderBottom);
+            gfx.DrawRectangle(XB(br), 0, 0, bmWidth, borderTop);
+            gfx.DrawRectangle(XB(br), 0, bmHeight - borderBottom, bmWidth, borderBottom);
+            gfx.DrawRectangle(XB(br), 0, borderTop, borderLeft, bmHeight - borderTop - borderBottom);
+            gfx.DrawRectangle(XB(br), bmWidth - borderRight, borderTop, borderRight, bmHeight - borderTop - borderBottom);
+            gfx.DrawRectangle(XP(axisPen), borderLeft, borderTop, bmWidth - borderLeft - borderRight, bmHeight - borderTop - borderBottom);
             // Centred under the plot area, 19 points below it. With width 600, borders 60 and 20,
             // and a label 100 wide, x = (600 - 20 + 60 - 100) / 2 = 270, so the centre is at 320,
             // midway between 60 and 580.
@@ -195,7 +211,7 @@ namespace ScienceKit
             if (pen == null)
                 pen = Pens.Red;
             int xp = CoordToScreenX(xd);
-            gfx.DrawLine(pen, xp, borderTop, xp, bmHeight - borderBottom);
+            gfx.DrawLine(XP(pen), xp, borderTop, xp, bmHeight - borderBottom);
         }
 
         /// <summary>
@@ -206,7 +222,7 @@ namespace ScienceKit
             if (pen == null)
                 pen = Pens.Green;
             int yp = CoordToScreenY(yd);
-            gfx.DrawLine(pen, borderLeft, yp, bmWidth - borderRight, yp);
+            gfx.DrawLine(XP(pen), borderLeft, yp, bmWidth - borderRight, yp);
         }
 
         /// <summary>
@@ -219,9 +235,9 @@ namespace ScienceKit
             // Orders the two edges so the width is positive. The +1 includes both edge columns:
             // 100 and 90 give x 90, width 11.
             if (xp1 < xp2)
-                gfx.DrawRectangle(selectionBoxBrush, xp1, borderTop, xp2 - xp1 + 1, bmHeight - borderTop - borderBottom);
+                gfx.DrawRectangle(XB(selectionBoxBrush), xp1, borderTop, xp2 - xp1 + 1, bmHeight - borderTop - borderBottom);
             else
-                gfx.DrawRectangle(selectionBoxBrush, xp2, borderTop, xp1 - xp2 + 1, bmHeight - borderTop - borderBottom);
+                gfx.DrawRectangle(XB(selectionBoxBrush), xp2, borderTop, xp1 - xp2 + 1, bmHeight - borderTop - borderBottom);
         }
 
         /// <summary>
@@ -244,7 +260,7 @@ namespace ScienceKit
         /// <param name="yd2">y-coordinate of end point</param>
         public override void DrawLine(Pen pen, float xd1, float yd1, float xd2, float yd2)
         {
-            gfx.DrawLine(pen, CoordToScreenX(xd1), CoordToScreenY(yd1), CoordToScreenX(xd2), CoordToScreenY(yd2));
+            gfx.DrawLine(XP(pen), CoordToScreenX(xd1), CoordToScreenY(yd1), CoordToScreenX(xd2), CoordToScreenY(yd2));
         }
 
         /// <summary>
@@ -256,7 +272,7 @@ namespace ScienceKit
         public override void DrawPoint(Brush brush, float xd, float yd)
         {
             // A 5-point square centred on the point, spanning two points on each side.
-            gfx.DrawRectangle(brush, CoordToScreenX(xd) - 2, CoordToScreenY(yd) - 2, 5, 5);
+            gfx.DrawRectangle(XB(brush), CoordToScreenX(xd) - 2, CoordToScreenY(yd) - 2, 5, 5);
         }
 
         /// <summary>
@@ -269,7 +285,7 @@ namespace ScienceKit
         public override void DrawPoint(Brush brush, float xd, float yd, int size)
         {
             // Centres a square of any size: size 5 gives an offset of 2, and size 4 gives 1.5.
-            gfx.DrawRectangle(brush, CoordToScreenX(xd) - (size - 1) / 2f, CoordToScreenY(yd) - (size - 1) / 2f, size, size);
+            gfx.DrawRectangle(XB(brush), CoordToScreenX(xd) - (size - 1) / 2f, CoordToScreenY(yd) - (size - 1) / 2f, size, size);
         }
 
         /// <summary>
@@ -288,21 +304,21 @@ namespace ScienceKit
             if (Count == 0)
                 return;
             // Screen positions are whole numbers, so consecutive points can coincide.
-            Point[] points = new Point[Count];
+            XPoint[] points = new XPoint[Count];
             for (int i = 0; i < Count; i++)
             {
                 points[i].X = CoordToScreenX((float)ArrayX[i + StartIndex]);
                 points[i].Y = CoordToScreenY((float)ArrayY[i + StartIndex]);
             }
             if (style == CurveStyle.Lines || style == CurveStyle.PointsAndLines)
-                gfx.DrawLines(pen, points);
+                gfx.DrawLines(XP(pen), points);
             if (style == CurveStyle.Points || style == CurveStyle.PointsAndLines)
             {
                 Brush br;
                 // Points take the pen colour as a solid fill.
                 br = new SolidBrush(pen.Color);
                 for (int i = 0; i < Count; i++)
-                    gfx.DrawRectangle(br, points[i].X - 2, points[i].Y - 2, 5, 5);
+                    gfx.DrawRectangle(XB(br), points[i].X - 2, points[i].Y - 2, 5, 5);
             }
         }
 
@@ -320,20 +336,20 @@ namespace ScienceKit
             // Same rules as the double overload.
             if (Count == 0)
                 return;
-            Point[] points = new Point[Count];
+            XPoint[] points = new XPoint[Count];
             for (int i = 0; i < Count; i++)
             {
                 points[i].X = CoordToScreenX(ArrayX[i + StartIndex]);
                 points[i].Y = CoordToScreenY(ArrayY[i + StartIndex]);
             }
             if (style == CurveStyle.Lines || style == CurveStyle.PointsAndLines)
-                gfx.DrawLines(pen, points);
+                gfx.DrawLines(XP(pen), points);
             if (style == CurveStyle.Points || style == CurveStyle.PointsAndLines)
             {
                 Brush br;
                 br = new SolidBrush(pen.Color);
                 for (int i = 0; i < Count; i++)
-                    gfx.DrawRectangle(br, points[i].X - 2, points[i].Y - 2, 5, 5);
+                    gfx.DrawRectangle(XB(br), points[i].X - 2, points[i].Y - 2, 5, 5);
             }
         }
 

@@ -33,6 +33,30 @@ namespace SpectrumKit
 		AbsorbanceLogE = 20,
 		ExtinctionCoefficient = 21,
 		Concentration = 22,
-		LegacyTransmission = 23
+		LegacyTransmission = 23,
+
+		// Other names for the units above
+		intensity = Undetermined,
+		Raw = Arbitrary,
+		ArbitraryUnits = Arbitrary,
+		counts = Arbitrary,
+		RawIntensity = ADCvalues,
+		DigitCounts = ADCvalues,
+		bareCounts = ADCvalues,
+		processedCounts = ADCvalues,
+		countsPerSecond = ADCnormalized,
+		nW_per_nm = nWnm,
+		irradiance = nWnm,
+		ContinGroundReflectUnits = nWnm,
+		mW_per_M2 = mWm2nm,
+		mW_per_m2_per_nm = mWm2nm,
+		absoluteIrradiance = mWm2nm,
+		RawE = mWm2nm,
+		Ratio = Relative,
+		percent = TransmittancePercentage,
+		absoluteReflectance = AbsorptanceRatio,
+		absoluteReflectancePercent = AbsorptancePercentage,
+		extinction10 = AbsorbanceLog10,
+		extinctionE = AbsorbanceLogE
 	}
 }

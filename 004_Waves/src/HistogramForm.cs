@@ -54,7 +54,7 @@ namespace Waves
 				float fullRange = (float)(sp.ValueMax - sp.ValueMin);
 				// One bin per pixel of plot width, e.g. 284 - 40 - 10 - 1 = 233 bins at the
 				// designer size.
-				int numBins = diagram.Width - diagram.BorderLeft - diagram.BorderRight - 1;
+				int numBins = (int)(diagram.Width - diagram.BorderLeft - diagram.BorderRight - 1);
 				if (numBins <= 0) return;
 				// The 1.00001 widening keeps ValueMax inside the last bin: a range of 100 over 200
 				// bins gives position 199.9998, index 199 rather than 200.

@@ -923,7 +923,7 @@ namespace Waves
             }
             // The driver must both offer normalized values and have them switched on in its
             // current processing steps. The two cases get different messages.
-            if (!(Spectr is CalibratedSpectrometer) || ((Spectr as CalibratedSpectrometer).AvailableProcessingSteps & ProcessingSteps.NormalizedValues) == 0)
+            if (!(Spectr is CalibratedSpectrometer) || ((Spectr as CalibratedSpectrometer).AvailableProcessingSteps & SpectrometerProcessing.NormalizedValues) == 0)
             {
                 MessageBox.Show("The driver for this device does not support normalized intensity values, which are needed for using a "
                     + (isRefSpectrum ? "reference" : "background") + " spectrum."
@@ -933,7 +933,7 @@ namespace Waves
                     );
                 return null;
             }
-            else if (((Spectr as CalibratedSpectrometer).ProcessingSteps & ProcessingSteps.NormalizedValues) == 0)
+            else if (((Spectr as CalibratedSpectrometer).ProcessingSteps & SpectrometerProcessing.NormalizedValues) == 0)
             {
                 MessageBox.Show("Normalized intensity values are currently not enabled. Please change the acquisition settings or processing steps."
                     , "Can't take " + (isRefSpectrum ? "reference" : "background") + " spectrum"

@@ -610,8 +610,8 @@ namespace Waves {
                     return IntensityUnits.intensity;
                 }
                 if (Spectr is CalibratedSpectrometer) {
-                    if ((Spectr as CalibratedSpectrometer).ProcessingSteps.HasFlag(ProcessingSteps.DarkCorrection)) {
-                        if ((Spectr as CalibratedSpectrometer).ProcessingSteps.HasFlag(ProcessingSteps.Sensitivity)) {
+                    if ((Spectr as CalibratedSpectrometer).ProcessingSteps.HasFlag(SpectrometerProcessing.DarkCorrection)) {
+                        if ((Spectr as CalibratedSpectrometer).ProcessingSteps.HasFlag(SpectrometerProcessing.Sensitivity)) {
                             if (Properties.Settings.Default.DeviceIrradianceCalibrated) {
                                 return IntensityUnits.absoluteIrradiance;
                             } else {
@@ -621,7 +621,7 @@ namespace Waves {
                             return IntensityUnits.countsPerSecond;
                         }
                     } else {
-                        if ((Spectr as CalibratedSpectrometer).ProcessingSteps.HasFlag(ProcessingSteps.Sensitivity)) {
+                        if ((Spectr as CalibratedSpectrometer).ProcessingSteps.HasFlag(SpectrometerProcessing.Sensitivity)) {
                             return IntensityUnits.bareCounts;
                         } else {
                             return IntensityUnits.processedCounts;

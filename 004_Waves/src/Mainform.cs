@@ -102,9 +102,6 @@ namespace Waves
     System.Drawing.Printing.PrinterSettings prtSettings = null;
     bool UserNotifiedAboutWatermark = false;
 
-    enum AcquisitionState { NoDriver, DriversInitializing, ReadyNotConnected, Connecting, Idle, Busy, Stopping, SaveSpectrum, LightSourceOff,
-                            TakingDarkSpectrum, NeedRefSpectraForQE, TakingRefSpectrumForSensitivityCal, CalculatingSensitivityCal, TakingRefSpectrumForPowerCal, TakingRefSpectrumForRadMeterCal, TakingRefSpectrumForLampCal,
-                            CCDCalibrApplyDiffBegin, CCDCalibrApplyDiffDark, CCDCalibrApplyDiffReference, CCDCalibrApplyDiffSpectra, CCDCalibrApplyGainBegin, CCDCalibrApplyGain, CCDCalibrApplyDiffVisuAfterGain };
     AcquisitionState acquState = AcquisitionState.NoDriver;
 
     MainForm.TriggerModes triggerMode;
