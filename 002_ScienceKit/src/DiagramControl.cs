@@ -12,7 +12,7 @@ namespace ScienceKit
     /// protected Graphics and the virtual primitives, so that DiagramControlGraphic and
     /// DiagramControlPDF can send it elsewhere.
     /// </summary>
-    public class DiagramControl : UserControl
+    public class DiagramControl : UserControl, System.ComponentModel.ISupportInitialize
     {
         /// <summary>
         /// What dragging the mouse along an axis does to the range of that axis
@@ -55,6 +55,11 @@ namespace ScienceKit
         {
             DoubleBuffered = true;
         }
+
+        /// <summary>The form designers bracket the property settings with these; nothing waits for them</summary>
+        public void BeginInit() { }
+
+        public void EndInit() { }
 
         /// <summary>Raised while the x range is dragged with the mouse; the owner redraws</summary>
         public event EventHandler AxisDraggedX;

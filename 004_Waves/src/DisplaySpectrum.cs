@@ -210,6 +210,7 @@ namespace Waves
 			loupeDiagram.MinX = loupeCenter - halfWidth;
 			loupeDiagram.MaxX = loupeCenter + halfWidth;
 			AutoScaleY(loupeDiagram);
+			SetBorders(loupeDiagram, GraphicsUnit.Pixel);
 			loupeDiagram.Start();
 			DrawSpectra(loupeDiagram);
 			loupeDiagram.Finish();
@@ -335,7 +336,7 @@ namespace Waves
 				if (!dataSet.Checked[i])
 					continue;
 				Spectrum sp = dataSet.Items[i];
-				using (Pen pen = new Pen(SpectrumColor(i), i == dataSet.SelectedIndex ? 2 : 1))
+				using (Pen pen = new Pen(SpectrumColor(dataSet, i), i == dataSet.SelectedIndex ? 2 : 1))
 					d.DrawLinesFromArray(pen, sp.Lambdas.Lambda, DisplayValues(sp), 0, sp.Length, CurveStyle.Lines);
 				int u = (int)sp.IntensityUnit;
 				string s = u >= 0 && u < Spectrum.intensityUnitDisplayStr.Length ? Spectrum.intensityUnitDisplayStr[u] : "Intensity";
@@ -356,8 +357,8 @@ namespace Waves
 				if (!dataSet.Checked[i])
 					continue;
 				Spectrum sp = dataSet.Items[i];
-				using (Brush brush = new SolidBrush(SpectrumColor(i)))
-				using (Pen pen = new Pen(SpectrumColor(i)))
+				using (Brush brush = new SolidBrush(SpectrumColor(dataSet, i)))
+				using (Pen pen = new Pen(SpectrumColor(dataSet, i)))
 					for (int p = 0; p < sp.PeakCount; p++)
 					{
 						float x = (float)sp.Lambdas.GetLambdaFromPixel(sp.PeakPosIndex[p]);
@@ -399,9 +400,12 @@ namespace Waves
 			return label;
 		}
 
-		private Color SpectrumColor(int index)
+		/// <summary>
+		/// The colour of a spectrum in the diagram and the list.
+		/// </summary>
+		internal static Color SpectrumColor(SpectraSet set, int index)
 		{
-			Color c = dataSet.Items[index].DiagrColor;
+			Color c = set.Items[index].DiagrColor;
 			return c.IsEmpty ? defaultColors[index % defaultColors.Length] : c;
 		}
 
@@ -441,7 +445,8 @@ namespace Waves
 			if (float.IsNaN(selectionAnchor))
 				return;
 			float x = diagram.ScreenToCoordX(e.X);
-			dataSet.SetSelection(Math.Min(selectionAnchor, x), Math.Max(selectionAnchor, x));
+			dataSet.SelectionEnd = Math.Max(selectionAnchor, x);
+			dataSet.SelectionStart = Math.Min(selectionAnchor, x);
 		}
 
 		private void diagram_MouseUp(object sender, MouseEventArgs e)
@@ -450,7 +455,10 @@ namespace Waves
 				return;
 			// A click without dragging removes the selection.
 			if (Math.Abs(diagram.CoordToScreenX(selectionAnchor) - e.X) < 3)
-				dataSet.SetSelection(-1, -1);
+			{
+				dataSet.SelectionStart = -1;
+				dataSet.SelectionEnd = -1;
+			}
 			selectionAnchor = float.NaN;
 		}
 

@@ -105,7 +105,7 @@ namespace Waves
 				chromaDiagram.DrawPoint(Brushes.Black, (float)l.RefWhiteChromaX, (float)l.RefWhiteChromaY, 3);
 				for (int i = 0; i < dataSet.Count; i++)
 					if (dataSet.Checked[i] && dataSet.Items[i].Colors != null)
-						using (Brush b = new SolidBrush(ItemColor(i)))
+						using (Brush b = new SolidBrush(DisplaySpectrum.SpectrumColor(dataSet, i)))
 							chromaDiagram.DrawPoint(b, (float)dataSet.Items[i].Colors.ChromaX, (float)dataSet.Items[i].Colors.ChromaY,
 													i == dataSet.SelectedIndex ? 7 : 5);
 			}
@@ -180,7 +180,7 @@ namespace Waves
 				item.Text = sp.Name;
 				int u = (int)sp.IntensityUnit;
 				item.SubItems[1].Text = u >= 0 && u < Spectrum.intensityUnitDisplayStr.Length ? Spectrum.intensityUnitDisplayStr[u] : "";
-				item.ForeColor = ItemColor(i);
+				item.ForeColor = DisplaySpectrum.SpectrumColor(dataSet, i);
 				item.Checked = dataSet.Checked[i];
 				item.Selected = i == dataSet.SelectedIndex;
 			}
@@ -198,11 +198,6 @@ namespace Waves
 			}
 			updating = false;
 			UpdateChromaticityDiagram();
-		}
-
-		private Color ItemColor(int index)
-		{
-			return dataSet.Items[index].DiagrColor.IsEmpty ? Color.Black : dataSet.Items[index].DiagrColor;
 		}
 
 		private void listView_ItemChecked(object sender, ItemCheckedEventArgs e)

@@ -71,9 +71,9 @@ namespace Waves
                     {
                         StartSpectrum(false);
                         startTime = DateTime.Now;
-                        // Any status other than Idle or ExposeInProgress ends the wait. Each
+                        // A spectrum that is available, or any status other than Idle or ExposeInProgress, ends the wait. Each
                         // auto-exposure shot gets at most the 5-second timeout.
-                        while (Spectr.Status == SpectrometerStatus.Idle ||
+                        while ((Spectr.Status == SpectrometerStatus.Idle && Spectr.AvailableSpectra == 0) ||
                             Spectr.Status == SpectrometerStatus.ExposeInProgress)
                         {
                             Thread.Sleep(50);
@@ -120,7 +120,7 @@ namespace Waves
                 // example, 0.5 s with 10 averages gives (0.5 + 2) * 11 = 27.5 s. Spectr.Averaging
                 // is read only after UpdateAveraging(avg) has run.
                 timeout = TimeSpan.FromSeconds((Spectr.ExposureTime + 2) * (Spectr.Averaging + 1)); // extra two seconds
-                while (Spectr.Status == SpectrometerStatus.Idle ||
+                while ((Spectr.Status == SpectrometerStatus.Idle && Spectr.AvailableSpectra == 0) ||
                     Spectr.Status == SpectrometerStatus.ExposeInProgress)
                 {
                     Thread.Sleep(50);
@@ -561,7 +561,7 @@ private void toggleAllPinsMainMenu_Click(object sender, EventArgs e)
             {
                 Spectr.StartExposure();
                 DateTime startTime = DateTime.Now;
-                while (Spectr.Status == SpectrometerStatus.Idle ||
+                while ((Spectr.Status == SpectrometerStatus.Idle && Spectr.AvailableSpectra == 0) ||
                     Spectr.Status == SpectrometerStatus.ExposeInProgress)
                 {
                     Thread.Sleep(10);

@@ -34,8 +34,10 @@ namespace Waves
 			set {
 				document = value;
 				printerComboBox.SelectedIndex = printerComboBox.Items.IndexOf(document.PrinterSettings.PrinterName);
-				landscapeRadioButton.Checked = document.DefaultPageSettings.Landscape;
-				portraitRadioButton.Checked = !document.DefaultPageSettings.Landscape;
+				// Page settings can be read only for an installed printer; without one the dialog
+				// keeps landscape, and OK reports the missing printer.
+				if (printerComboBox.SelectedIndex >= 0)
+					portraitRadioButton.Checked = !document.DefaultPageSettings.Landscape;
 			}
 		}
 
@@ -106,6 +108,7 @@ namespace Waves
 			// landscapeRadioButton
 			// 
 			this.landscapeRadioButton.AutoSize = true;
+			this.landscapeRadioButton.Checked = true;
 			this.landscapeRadioButton.Location = new System.Drawing.Point(15, 45);
 			this.landscapeRadioButton.Name = "landscapeRadioButton";
 			this.landscapeRadioButton.Size = new System.Drawing.Size(190, 17);

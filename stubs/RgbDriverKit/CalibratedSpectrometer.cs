@@ -143,14 +143,13 @@ namespace RgbDriverKit
             get { return rawData; }
             set
             {
-                if (value == rawData)
-                    return;
                 if (value)
                 {
-                    stepsBeforeRawData = ProcessingSteps;
+                    if (!rawData)
+                        stepsBeforeRawData = ProcessingSteps;
                     ProcessingSteps = SpectrometerProcessing.None;
                 }
-                else
+                else if (rawData)
                     ProcessingSteps = stepsBeforeRawData;
                 rawData = value;
             }

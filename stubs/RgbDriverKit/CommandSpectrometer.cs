@@ -2,7 +2,6 @@
 // (Qstick, RgbSpectrometer, OceanUsbSpectrometer). Their commands go through the USB stand-ins,
 // so with no such device here a search finds none and Open throws DeviceNotFoundException.
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 
 namespace RgbDriverKit

@@ -17,7 +17,8 @@ namespace RgbDriverKit
 
         protected WinUsbInterface usb;
         protected int model;
-        protected int[] supportedDeviceIDs = new int[] { 7200, 7201, 7202, 7203 };
+        /// <summary>Model IDs Open accepts; null: any.</summary>
+        protected int[] supportedDeviceIDs;
         protected float previousOffset;
         private bool doNotProcessInDevice;
 
@@ -48,7 +49,7 @@ namespace RgbDriverKit
         protected override void ReadParameters()
         {
             model = ReadInteger("MID");
-            if (Array.IndexOf(supportedDeviceIDs, model) < 0)
+            if (supportedDeviceIDs != null && Array.IndexOf(supportedDeviceIDs, model) < 0)
                 throw new DeviceNotFoundException("Device model " + model + " not supported.");
             base.ReadParameters();
         }

@@ -182,23 +182,11 @@ namespace RgbDriverKit
         }
 
         /// <summary>
-        /// True if the device offers the trigger option.
+        /// True if the device offers the trigger option (only the one in use, as it can't be changed here).
         /// </summary>
         public bool TriggerOptionAvailable(SpectrometerTriggerOptions option)
         {
-            try
-            {
-                SpectrometerTriggerOptions old = TriggerOption;
-                if (old == option)
-                    return CanUseExternalTrigger;
-                TriggerOption = option;
-                TriggerOption = old;
-                return true;
-            }
-            catch (NotSupportedException)
-            {
-                return false;
-            }
+            return CanUseExternalTrigger && option == TriggerOption;
         }
 
         /// <summary>

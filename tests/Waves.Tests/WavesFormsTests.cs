@@ -94,7 +94,6 @@ namespace Waves.Tests
         public void ColorimetryDetailsShowBlackBodyFigures()
         {
             SpectrumSettings.ColorFuncs = ColorFunctions.CIE31;
-            SpectrumSettings.ReferenceWhite = Illuminant.D65;
             WavelengthData wd = new WavelengthData(401);
             for (int i = 0; i < wd.Length; i++)
                 wd.Lambda[i] = 380 + i;
