@@ -11,7 +11,7 @@ namespace Waves
     /// <summary>
     /// Calibrates the nonlinearity of a spectrometer: under constant light the signal is taken at
     /// exposure times up to near saturation. The counts per second of a linear detector would not
-    /// change with the signal; their relative change is fitted as a cubic polynomial P of the
+    /// change with the signal; their relative change is fitted as a quadratic polynomial P of the
     /// counts, and the spectrometer divides each value by P.
     /// </summary>
     public class CalibrateNonlinearityForm : Form
@@ -316,8 +316,7 @@ namespace Waves
 
                 coefficients = FitNonlinearity(times, spectra);
                 StatusLabel.Text = "Correction: value / (1 + " + coefficients[1].ToString("0.###e0") + " x + "
-                    + coefficients[2].ToString("0.###e0") + " x² + " + coefficients[3].ToString("0.###e0")
-                    + " x³). Press OK to save it to the device.";
+                    + coefficients[2].ToString("0.###e0") + " x²). Press OK to save it to the device.";
             }
             catch (Exception ex)
             {
@@ -396,9 +395,9 @@ namespace Waves
                 throw new InvalidOperationException("No signal in the selected range.");
 
             // The polynomial is fitted over counts / maxCounts, so its terms stay of similar size.
-            double[] a = new double[] { 1, 0, 0, 0 };
+            double[] a = new double[] { 1, 0, 0 };
             double[] k = new double[pixels.Count];
-            CubicFit fit = new CubicFit(times.Count * pixels.Count);
+            QuadraticFit fit = new QuadraticFit(times.Count * pixels.Count);
             for (int iteration = 0; iteration < 20; iteration++)
             {
                 fit.Reset();
@@ -409,7 +408,7 @@ namespace Waves
                     for (int i = 0; i < times.Count; i++)
                     {
                         double x = spectra[i][pixels[p]] / maxCounts;
-                        double poly = a[0] + x * (a[1] + x * (a[2] + x * a[3]));
+                        double poly = a[0] + x * (a[1] + x * a[2]);
                         sumRP += spectra[i][pixels[p]] / times[i] * poly;
                         sumPP += poly * poly;
                     }
@@ -419,7 +418,7 @@ namespace Waves
                 }
                 // The constant term is scaled back to 1; the factors absorb it.
                 double c0 = fit.Coeff(0);
-                for (int n = 0; n < 4; n++)
+                for (int n = 0; n < 3; n++)
                     a[n] = fit.Coeff(n) / c0;
             }
 
@@ -434,8 +433,8 @@ namespace Waves
                 }
             }
 
-            float[] result = new float[4];
-            for (int n = 0; n < 4; n++)
+            float[] result = new float[3];
+            for (int n = 0; n < 3; n++)
                 result[n] = (float)(a[n] / Math.Pow(maxCounts, n));
             return result;
         }
@@ -471,7 +470,7 @@ namespace Waves
                 for (int i = 0; i <= 100; i++)
                 {
                     x[i] = diagram.MaxX * i / 100;
-                    y[i] = coefficients[0] + x[i] * (coefficients[1] + x[i] * (coefficients[2] + x[i] * coefficients[3]));
+                    y[i] = coefficients[0] + x[i] * (coefficients[1] + x[i] * coefficients[2]);
                 }
                 diagram.DrawLinesFromArray(Pens.Blue, x, y, 0, x.Length, CurveStyle.Lines);
             }

@@ -664,6 +664,7 @@ namespace Waves
             this.Pin2StateButton,
             this.Pin3StateButton,
             this.Pin4StateButton});
+            this.toolStrip1.LayoutStyle = System.Windows.Forms.ToolStripLayoutStyle.Flow;
             this.toolStrip1.Name = "toolStrip1";
             this.ConnectButton.Image = global::Waves.Properties.Resources.ConnectButton;
             this.ConnectButton.Text = "Open Device";
@@ -706,18 +707,22 @@ namespace Waves
             this.ExpModeComboBox.Size = new System.Drawing.Size(100, 25);
             this.ExpModeComboBox.SelectedIndexChanged += new System.EventHandler(this.ExpModeComboBox_SelectedIndexChanged);
             this.ExpTimeLabel.Text = "Exposure:";
+            this.ExpTimeTextBox.AutoSize = false;
             this.ExpTimeTextBox.Size = new System.Drawing.Size(50, 25);
             this.ExpTimeTextBox.ValueChangedByUser += new System.EventHandler(this.ExpTimeToolStripBox_ValueChangedByUser);
             this.ExpTimeUnitLabel.Text = "s";
             this.MaxTimeLabel.Text = "max.";
+            this.MaxTimeTextBox.AutoSize = false;
             this.MaxTimeTextBox.Size = new System.Drawing.Size(50, 25);
             this.MaxTimeTextBox.ValueChangedByUser += new System.EventHandler(this.MaxTimeTextBox_ValueChangedByUser);
             this.MaxTimeUnitLabel.Text = "s";
             this.TotalTimeLabel.Text = "total";
+            this.TotalTimeTextBox.AutoSize = false;
             this.TotalTimeTextBox.Size = new System.Drawing.Size(50, 25);
             this.TotalTimeUnitLabel.Text = "s";
             this.label1.Text = "Averaging:";
             this.TempAvgToolStripBox.Minimum = 1;
+            this.TempAvgToolStripBox.AutoSize = false;
             this.TempAvgToolStripBox.Size = new System.Drawing.Size(40, 25);
             this.TempAvgToolStripBox.ValueChangedByUser += new System.EventHandler(this.TempAvgToolStripBox_ValueChangedByUser);
             this.toolStripLabel5.Text = "Trigger:";
@@ -730,10 +735,12 @@ namespace Waves
             this.TriggerModeComboBox.SelectedIndexChanged += new System.EventHandler(this.TriggerModeComboBox_SelectedIndexChanged);
             this.toolStripLabel1.Text = "every";
             this.TriggerIntervalFloatTextBox.Maximum = 86400F;
+            this.TriggerIntervalFloatTextBox.AutoSize = false;
             this.TriggerIntervalFloatTextBox.Size = new System.Drawing.Size(40, 25);
             this.TriggerIntervalFloatTextBox.Value = 10F;
             this.toolStripLabel2.Text = "s, stop after";
             this.StopAfterFloatTextBox.Maximum = 100000F;
+            this.StopAfterFloatTextBox.AutoSize = false;
             this.StopAfterFloatTextBox.Size = new System.Drawing.Size(40, 25);
             this.StopAfterFloatTextBox.Value = 60F;
             this.toolStripLabel3.Text = "min";

@@ -39,7 +39,7 @@ namespace Waves.Tests
 
         /// <summary>
         /// Creates and shows MainForm as Program does and, in the device dialog its Shown event opens,
-        /// picks the simulated spectrometer. Any other dialog is closed and reported as a failure.
+        /// picks the simulated spectrometer. Any other dialog is closed and counts as a failure.
         /// </summary>
         private static MainForm StartWithSimulatedSpectrometer()
         {
@@ -60,7 +60,9 @@ namespace Waves.Tests
                     }
                     else if (f != form && f.Modal)
                     {
-                        unexpected.Add(f.Text);
+                        // Shown also reads the command line, which here is the test host's.
+                        if (f.Text != "Error parsing command line")
+                            unexpected.Add(f.Text);
                         f.Close();
                     }
                 }
@@ -118,6 +120,18 @@ namespace Waves.Tests
                 Assert.Equal(1, data.Count);
                 Assert.Equal(Field<Spectrometer>(form, "Spectr").PixelCount, data.Items[0].Length);
                 Assert.True(data.Items[0].ValueMax > 0);
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void AutoExposedSpectrumSettlesAndIsKept()
+        {
+            using (MainForm form = StartWithSimulatedSpectrometer())
+            {
+                Call(form, "takeSpectrumAndKeepIt", form, new TakeSpectrumEventArgs("auto", 2));
+                Assert.InRange(Field<Spectrometer>(form, "Spectr").LoadLevel, 0.7, 0.8);
+                Assert.Equal("auto", Field<SpectraSet>(form, "dataSet").LastItem.Name);
                 form.Close();
             }
         }

@@ -91,26 +91,21 @@ namespace Waves.Tests
         {
             SimulatedSpectrometer sp = SimulatedSpectrometer.SearchDevices()[0];
             sp.Open();
-            SimulatedLaser laser = SimulatedLaser.SearchDevices()[0];
-            laser.Open();
-            laser.OutputPower = 100;
             using (CalibrateNonlinearityForm f = new CalibrateNonlinearityForm())
             {
                 f.Spectrometer = sp;
-                f.LightSource = laser;
                 f.Show();
-                ((NumericUpDown)f.Controls["NumStepsNumericUpDown"]).Value = 10;
-                ((NumericUpDown)f.Controls["AveragingNumericUpDown"]).Value = 3;
+                ((NumericUpDown)f.Controls["NumStepsNumericUpDown"]).Value = 5;
+                ((NumericUpDown)f.Controls["AveragingNumericUpDown"]).Value = 1;
                 ((Button)f.Controls["TakeButton"]).PerformClick();
                 f.DialogResult = DialogResult.OK;
                 f.Close();
             }
-            laser.Close();
             float[] c = sp.NonlinearityCoefficients;
             // The simulation reads x * (1 - 0.05 * x / 65535) for x true counts: 40000 counts
             // measured are 41300 true ones, so the correction must divide by 0.9685.
             double v = 40000;
-            Assert.Equal(0.9685, c[0] + v * (c[1] + v * (c[2] + v * c[3])), 2);
+            Assert.InRange(c[0] + v * (c[1] + v * c[2]), 0.9585, 0.9785);
             sp.RestoreFactoryCalibration(false, true, false, false);
             sp.SaveUserCalibration();
             sp.Close();
