@@ -9,73 +9,12 @@ using RgbDriverKit;
 using ScienceKit;
 using SpectrumKit;
 using Xunit;
+using static Waves.Tests.MainFormHarness;
 
 namespace Waves.Tests
 {
     public class MainFormTests
     {
-        private const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-
-        private static T Field<T>(object o, string name)
-        {
-            return (T)o.GetType().GetField(name, Members).GetValue(o);
-        }
-
-        private static object Call(object o, string name, params object[] args)
-        {
-            return o.GetType().GetMethod(name, Members).Invoke(o, args);
-        }
-
-        private static bool PumpUntil(Func<bool> done)
-        {
-            DateTime end = DateTime.Now.AddSeconds(30);
-            while (!done() && DateTime.Now < end)
-            {
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
-            return done();
-        }
-
-        /// <summary>
-        /// Creates and shows MainForm as Program does and, in the device dialog its Shown event opens,
-        /// picks the simulated spectrometer. Any other dialog is closed and counts as a failure.
-        /// </summary>
-        private static MainForm StartWithSimulatedSpectrometer()
-        {
-            Properties.Settings.Default.FirstProgramStart = false;
-            Properties.Settings.Default.WarnDeletingUnsaved = false;
-            MainForm form = new MainForm();
-            List<string> unexpected = new List<string>();
-            System.Windows.Forms.Timer dialogs = new System.Windows.Forms.Timer { Interval = 100 };
-            dialogs.Tick += (s, e) =>
-            {
-                foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
-                {
-                    if (f is DeviceSelectForm && f.Visible)
-                    {
-                        ListBox list = Field<ListBox>(f, "PortListBox");
-                        list.SelectedIndex = list.Items.Cast<string>().ToList().FindIndex(x => x.StartsWith("Simulat"));
-                        f.DialogResult = DialogResult.OK;
-                    }
-                    else if (f != form && f.Modal)
-                    {
-                        // Shown also reads the command line, which here is the test host's.
-                        if (f.Text != "Error parsing command line")
-                            unexpected.Add(f.Text);
-                        f.Close();
-                    }
-                }
-            };
-            dialogs.Start();
-            form.Show();
-            bool open = PumpUntil(() => Field<Spectrometer>(form, "Spectr")?.IsOpen == true);
-            dialogs.Dispose();
-            Assert.Empty(unexpected);
-            Assert.True(open);
-            return form;
-        }
-
         private static SpectraSet TakeSingleShot(MainForm form)
         {
             SpectraSet data = Field<SpectraSet>(form, "dataSet");
@@ -99,7 +38,7 @@ namespace Waves.Tests
         [Fact]
         public void ChoosingSimulatedSpectrometerConnectsAndConnectButtonToggles()
         {
-            using (MainForm form = StartWithSimulatedSpectrometer())
+            using (MainForm form = Start())
             {
                 Assert.StartsWith("Found", Field<ToolStripStatusLabel>(form, "DeviceStatusLabel").Text);
                 ToolStripButton connect = Field<ToolStripButton>(form, "ConnectButton");
@@ -114,7 +53,7 @@ namespace Waves.Tests
         [Fact]
         public void SingleShotShowsSpectrumInDataSet()
         {
-            using (MainForm form = StartWithSimulatedSpectrometer())
+            using (MainForm form = Start())
             {
                 SpectraSet data = TakeSingleShot(form);
                 Assert.Equal(1, data.Count);
@@ -127,20 +66,24 @@ namespace Waves.Tests
         [Fact]
         public void AutoExposedSpectrumSettlesAndIsKept()
         {
-            using (MainForm form = StartWithSimulatedSpectrometer())
+            SimulatedLaser laser = new SimulatedLaser { OutputPower = 100 };
+            laser.Open();
+            laser.Enabled = true;
+            using (MainForm form = Start())
             {
                 Call(form, "takeSpectrumAndKeepIt", form, new TakeSpectrumEventArgs("auto", 2));
                 Assert.InRange(Field<Spectrometer>(form, "Spectr").LoadLevel, 0.7, 0.8);
                 Assert.Equal("auto", Field<SpectraSet>(form, "dataSet").LastItem.Name);
                 form.Close();
             }
+            laser.Close();
         }
 
         [Fact]
         public void SavedSpectraOpenAgain()
         {
             string file = Path.Combine(Path.GetTempPath(), "mainform" + Guid.NewGuid().ToString("N") + ".spz");
-            using (MainForm form = StartWithSimulatedSpectrometer())
+            using (MainForm form = Start())
             {
                 SpectraSet data = TakeSingleShot(form);
                 double[] values = (double[])data.Items[0].Value.Clone();
