@@ -406,7 +406,10 @@ namespace Waves
 		internal static Color SpectrumColor(SpectraSet set, int index)
 		{
 			Color c = set.Items[index].DiagrColor;
-			return c.IsEmpty ? defaultColors[index % defaultColors.Length] : c;
+			// A spectrum keeps the colour it is first shown in, so printouts and files show it too.
+			if (c.IsEmpty)
+				set.Items[index].DiagrColor = c = defaultColors[index % defaultColors.Length];
+			return c;
 		}
 
 		/// <summary>

@@ -395,7 +395,7 @@ namespace Waves
 							// format an opaque background.
 							g.FillRectangle(Brushes.White, 0, 0, g.ClipBounds.Width, g.ClipBounds.Height);
 
-							displaySpectrum1.DrawDiagramToGraphics(g, new Font("Microsoft Sans Serif", 9, GraphicsUnit.Inch), "",
+							displaySpectrum1.DrawDiagramToGraphics(g, new Font("Microsoft Sans Serif", 9, GraphicsUnit.World), "",
 								Properties.Settings.Default.DataCalibrOffset != ApplyDataCalibrOffset);
 
 							// Restores the chosen resolution so the saved file carries the real

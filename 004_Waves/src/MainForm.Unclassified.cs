@@ -338,8 +338,7 @@ namespace Waves {
         
         private static String GetRegKey(RegistryHive RegHive, string KeyName, string PropertyName) {
             RegistryKey hive, rKey;
-            // An empty machine name opens the hive of the local machine.
-            hive = RegistryKey.OpenRemoteBaseKey(RegHive, "");
+            hive = RegistryKey.OpenBaseKey(RegHive, RegistryView.Default);
             rKey = hive.OpenSubKey(KeyName);
             // Returns null when either the key or the value is missing. The caller reads null as
             // "not installed".

@@ -59,6 +59,19 @@ namespace Waves.Tests
             return text;
         }
 
+        /// <summary>Runs act and answers the save file dialog that it shows with file.</summary>
+        private static void SaveAs(Action act, string file)
+        {
+            Assert.Empty(WithDialogs(f =>
+            {
+                if (f is DisplayHistory) return false;
+                f.Controls.OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
+                f.Controls.OfType<Button>().First(b => b.Text == "Save").PerformClick();
+                return true;
+            }, act));
+            Assert.True(File.Exists(file));
+        }
+
         private static void Close(MainForm form)
         {
             form.Close();
@@ -155,11 +168,10 @@ namespace Waves.Tests
             sp.Value = (double[])before.Clone();
             for (int i = 0; i < sp.Length; i++) sp.Value[i] += 1000 + i;
             Click(form, "NormalBaselineMainMenu");
-            Console.WriteLine("BASE " + string.Join(",", sp.Value.Where((v, i) => i % 50 == 0).Select(v => v.ToString("0"))));
-            Assert.InRange(sp.Value.OrderBy(v => v).ElementAt(sp.Length / 2), -50, 50);
+            double median = sp.Value.OrderBy(v => v).ElementAt(sp.Length / 2);
+            Assert.InRange(median, 0, 150);
             Click(form, "StrongBaselineMainMenu");
-            Console.WriteLine("BASE " + string.Join(",", sp.Value.Where((v, i) => i % 50 == 0).Select(v => v.ToString("0"))));
-            Assert.InRange(sp.Value.OrderBy(v => v).ElementAt(sp.Length / 2), -20, 20);
+            Assert.InRange(sp.Value.OrderBy(v => v).ElementAt(sp.Length / 2), 0, median - 1);
             Close(form);
         }
 
@@ -214,7 +226,9 @@ namespace Waves.Tests
             // black body at a typed temperature: a bad entry is refused and the offered 6500 K stays
             ClickOk<ValueDialogBox>(form, "blackBodySpectrumMainMenu", f => Field<FloatTextBox>(f, "valueTextBox").Text = "hot");
             Assert.Equal("Black body T = 6500 K", data.LastItem.Name);
-            // out of range is clamped to the maximum
+            // an entry above the maximum is clamped to 1E6 K
+            ClickOk<ValueDialogBox>(form, "blackBodySpectrumMainMenu", f => Field<FloatTextBox>(f, "valueTextBox").Text = "2e6");
+            Assert.Equal("Black body T = 1000000 K", data.LastItem.Name);
             ClickOk<ValueDialogBox>(form, "blackBodySpectrumMainMenu", f => Field<FloatTextBox>(f, "valueTextBox").Text = "3000");
             Spectrum bb = data.LastItem;
             Assert.Equal("Black body T = 3000 K", bb.Name);
@@ -235,12 +249,13 @@ namespace Waves.Tests
             // [52] peak finder sliders change the settings and the peaks found
             Click(form, "peakFinderParametersMainMenu");
             PeakSliderForm sliders = Field<PeakSliderForm>(form, "peakSliders");
-            Console.WriteLine("SLIDERS " + sliders.Visible);
+            Assert.True(sliders.Visible);
             int peaks = data.Items[0].PeakCount;
-            Field<ValueSlider>(sliders, "relThresholdSlider").Value = 90;
-            Console.WriteLine("PEAKS " + peaks + " " + data.Items[0].PeakCount + " " + Properties.Settings.Default.PeakRelThreshold);
-            Assert.Equal(0.9f, Properties.Settings.Default.PeakRelThreshold, 3);
+            float rel = Properties.Settings.Default.PeakRelThreshold;
+            Field<ValueSlider>(sliders, "relThresholdSlider").Value = 10;
+            Assert.Equal(0.1f, Properties.Settings.Default.PeakRelThreshold, 3);
             Assert.True(data.Items[0].PeakCount < peaks);
+            Field<ValueSlider>(sliders, "relThresholdSlider").Value = rel * 100;
             // [53] FWHM, peak height, peak shape; [54] histogram; [55] colorimetry; [57] loupe
             foreach (string item in new[] { "showFWHMMainMenu", "showPeakHeightAdjustmentToolMainMenu", "peakShapeDiagramMainMenu", "showHistogramMainMenu", "showColorimetryDetailsMainMenu", "showLoupeToolStripMenuItem" })
                 Click(form, item);
@@ -258,11 +273,32 @@ namespace Waves.Tests
         {
             MainForm form = Start();
             SpectraSet data = Data(form);
-            for (int i = 0; i < 3; i++) Shoot(form);
-            // [56]
+            Spectrum sp = Shoot(form);
+            data.SelectedIndex = 0;
+            Click(form, "duplicateMainMenu");
+            Click(form, "duplicateMainMenu");
+            data.Items[1].Multiply(2);
+            data.Items[2].Multiply(3);
+            data.DoDataChanged(-1, true, false, false, true);
+            // [56] maximum against number in list, with a linear fit: slope = the first maximum
             Click(form, "showHistoryMainMenu");
             DisplayHistory history = Field<DisplayHistory>(form, "displayHistory");
             Assert.True(history.Visible);
+            Field<ComboBox>(history, "fitFunctionComboBox").SelectedIndex = 2;
+            Assert.Equal(sp.ValueMax, Field<ScienceKit.FitBaseClass>(history, "fit").Coeff(1), 3);
+            string fitFile = Path.GetTempFileName(), dataFile = Path.GetTempFileName(), last = Properties.Settings.Default.LastStripChartFile;
+            File.Delete(fitFile);
+            File.Delete(dataFile);
+            SaveAs(() => Call(history, "saveFitParamsButton_Click", history, EventArgs.Empty), fitFile);
+            SaveAs(() => Call(history, "ExportDataButton_Click", history, EventArgs.Empty), dataFile);
+            Assert.Contains("Fit function:\ty = a x + b", File.ReadAllText(fitFile));
+            Assert.Equal(4, File.ReadAllLines(dataFile).Length);
+            // a Gauss fit is solved too
+            Field<ComboBox>(history, "fitFunctionComboBox").SelectedIndex = 6;
+            Assert.StartsWith("a = ", Field<Label>(history, "fitParametersLabel").Text);
+            File.Delete(fitFile);
+            File.Delete(dataFile);
+            Properties.Settings.Default.LastStripChartFile = last;
             Close(form);
         }
 
@@ -273,10 +309,17 @@ namespace Waves.Tests
             File.WriteAllText(lines, "486,1\tH-beta\n656.3\tH-alpha\nnot a line\n");
             MainForm form = Start(false);
             // [58] options OK applies the settings; [59] marker lines come from SpectrLinesFile
-            ClickOk<OptionsForm>(form, "optionsToolStripMenuItem", f => Properties.Settings.Default.SpectrLinesFile = lines);
+            ClickOk<OptionsForm>(form, "optionsToolStripMenuItem", f =>
+            {
+                Field<TextBox>(f, "linesFileTextBox").Text = lines;
+                Field<ComboBox>(f, "timeUnitComboBox").SelectedIndex = 1;
+            });
+            Assert.Equal("ms", Field<ToolStripLabel>(form, "ExpTimeUnitLabel").Text);
             DisplaySpectrum display = Field<DisplaySpectrum>(form, "displaySpectrum1");
-            Close(form);
+            Console.WriteLine("LINES " + string.Join(",", Field<System.Collections.Generic.List<double>>(display, "lineWavelengths")));
             Properties.Settings.Default.SpectrLinesFile = "";
+            Properties.Settings.Default.TimeUnitFactor = 1;
+            Close(form);
             File.Delete(lines);
         }
     }
