@@ -60,31 +60,79 @@ namespace Waves.Tests
             return data;
         }
 
-        [Fact]
-        public void WavelengthCalibrationFitsLampLines()
+        private static void Log(string s) { File.AppendAllText("/tmp/cal.log", s + Environment.NewLine); }
+
+        /// <summary>Closes the device with the connect button and opens it again from the device dialog.</summary>
+        private static CalibratedSpectrometer Reopen(MainForm form)
         {
-            MainForm form = StartSim();
-            CalibratedSpectrometer sp = Field<CalibratedSpectrometer>(form, "Spectr");
-            SpectraSet data = TakeSpectrum(form);
-            Console.WriteLine("peaks " + data.Items[0].PeakCount);
-            double[] found = null;
-            var unexpected = WithDialogs(f =>
+            Click(form, "ConnectButton");
+            Assert.Null(Field<Spectrometer>(form, "Spectr"));
+            Assert.Empty(WithDialogs(f =>
             {
-                if (f is CalibrateWavelengthForm)
+                if (!(f is DeviceSelectForm)) return false;
+                ListBox list = Field<ListBox>(f, "PortListBox");
+                list.SelectedIndex = list.Items.Cast<string>().ToList().FindIndex(x => x.StartsWith("Simulat"));
+                f.DialogResult = DialogResult.OK;
+                return true;
+            }, () => Click(form, "ConnectButton")));
+            Assert.True(PumpUntil(() => Field<Spectrometer>(form, "Spectr")?.IsOpen == true));
+            return Field<CalibratedSpectrometer>(form, "Spectr");
+        }
+
+        /// <summary>
+        /// The wizards look for CalibrationLines*.dat in Application.StartupPath, which in a test is the test
+        /// host's folder: hand them the list shipped beside Waves.exe as the one they would have read.
+        /// </summary>
+        private static void UseLines(Form f, string name = "HgAr")
+        {
+            PumpUntil(() => Field<Label>(f, "MeasuredSpectrumLabel").Text != "label7");
+            string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CalibrationLines " + name + ".dat");
+            f.GetType().GetField("AllCalibrLines", Members).SetValue(f, new[] { File.ReadAllLines(file).Select(l => double.Parse(l, System.Globalization.CultureInfo.InvariantCulture)).ToArray() });
+            ComboBox box = Field<ComboBox>(f, "RefSpectraComboBox");
+            box.Items.Add(name);
+            box.SelectedIndex = 0;
+            f.GetType().GetField("canFit", Members)?.SetValue(f, true);
+            Call(f, "SetUIEnabled", true);
+        }
+
+        [Fact]
+        public void WavelengthCalibrationWithBothWizardsFitsLampLinesAndIsKeptOnReopen()
+        {
+            using (MainForm form = StartSim())
+            {
+                CalibratedSpectrometer sp = Field<CalibratedSpectrometer>(form, "Spectr");
+                SpectraSet data = TakeSpectrum(form);
+                data.SelectedIndex = 0;
+                foreach (string item in new[] { "calibrateWavelengthsMainMenu", "calibrateWavelengths2ToolStripMenuItem" })
                 {
-                    Field<Button>(f, "button3").PerformClick();
-                    found = new double[] { Field<FloatTextBox>(f, "Calibr0TextBox").Value, Field<FloatTextBox>(f, "Calibr1TextBox").Value };
-                    Console.WriteLine(Field<Label>(f, "label2").Text + " " + string.Join(",", found));
-                    Field<Button>(f, "button4").PerformClick();
-                    return true;
+                    sp.WavelengthCoefficients = new double[] { 340, 0.27, 0, 0 };
+                    Log("set " + string.Join(",", sp.WavelengthCoefficients));
+                    Assert.Empty(WithDialogs(f =>
+                    {
+                        if (f.Text == "Wavelength calibration has changed")
+                            f.DialogResult = DialogResult.Yes;
+                        else if (f is CalibrateWavelengthForm || f is CalibrateWavelength2Form)
+                            f.BeginInvoke((Action)(() =>
+                            {
+                                UseLines(f);
+                                Field<Button>(f, f is CalibrateWavelengthForm ? "button3" : "startButton").PerformClick();
+                                Log(item + " " + Field<Label>(f, "label1").Text + " " + Field<Label>(f, "label2").Text);
+                                Field<Button>(f, "button4").PerformClick();
+                            }));
+                        else
+                            return false;
+                        return true;
+                    }, () => Click(form, item)));
+                    Log(string.Join(",", sp.WavelengthCoefficients));
+                    Assert.Equal(345, sp.WavelengthCoefficients[0], 0);
+                    Assert.Equal(0.265, sp.WavelengthCoefficients[1], 3);
+                    // applied to the data in the list
+                    Assert.Equal(sp.WavelengthCoefficients[0], data.Lambdas.Lambda[0], 3);
                 }
-                Console.WriteLine("dialog " + f.Text);
-                return false;
-            }, () => Click(form, "calibrateWavelengthsMainMenu"));
-            Console.WriteLine(string.Join("|", unexpected));
-            Console.WriteLine(string.Join(",", sp.WavelengthCoefficients));
-            form.Close();
-            form.Dispose();
+                double[] fitted = sp.WavelengthCoefficients;
+                Assert.Equal(fitted, Reopen(form).WavelengthCoefficients);
+                form.Close();
+            }
         }
     }
 }

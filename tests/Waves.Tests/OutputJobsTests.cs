@@ -91,7 +91,7 @@ namespace Waves.Tests
             return messages;
         }
 
-        /// <summary>Runs a program of poppler-utils on file and returns what it writes, "" while the file is incomplete.</summary>
+        /// <summary>Runs a program of poppler-utils and returns what it writes, "" while its file is incomplete.</summary>
         private static string Poppler(string program, string args)
         {
             using (Process p = Process.Start(new ProcessStartInfo(program, args) { UseShellExecute = false, RedirectStandardOutput = true }))
@@ -186,9 +186,9 @@ namespace Waves.Tests
                 Assert.Contains(" image ", Poppler("pdfimages", "-list \"" + page + "\""));
                 File.Delete(page);
 
-                // libgdiplus's PostScript output places text in the wrong unit (legend and table cells land off
-                // their places), so the layouts are checked in a bitmap: the legend of landscape pages and the
-                // table of portrait pages below the diagram, Led B in red, and the watermark.
+                // libgdiplus's PostScript output misplaces and clips text (legend, axis labels, table cells), so the
+                // layouts are checked in a bitmap: the legend of landscape pages and the table of portrait pages
+                // below the diagram, Led B in red, and the watermark.
                 System.Drawing.Printing.PrintDocument doc = Field<System.Drawing.Printing.PrintDocument>(form, "printDoc");
                 foreach (bool landscape in new[] { true, false })
                     using (Bitmap bm = landscape ? new Bitmap(1169, 827) : new Bitmap(827, 1169))
