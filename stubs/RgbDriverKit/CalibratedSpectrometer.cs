@@ -693,7 +693,7 @@ namespace RgbDriverKit
             wavelengthCoefficients = new double[] { 0, 1, 0, 0 };
             nonlinearityCoefficients = new float[] { 1 };
             DarkInit(0);
-            sensitivityCalibration = new float[CalibrationLength];
+            sensitivityCalibration = new float[pixelCount];
             sensitivitySmoothing = new float[CalibrationLength];
             calibrationTemperatureWavelengths = float.NaN;
             calibrationTemperatureNonlinearity = float.NaN;

@@ -34,7 +34,7 @@ namespace RgbDriverKit
         AdjustOffset = 0x8, OffsetCorrect = 0x8, UseOffsetCalib = 0x8, FriendlyFormat = 0x8,
         RemoveTemporaryBadPixels = 0x10, Despike = 0x10, RemoveSpikes = 0x10,
         CompensateStraylight = 0x20, ApplyStraylightCorrection = 0x20,
-        NormalizeExposureTime = 0x40, Normalization = 0x40, NormalizedValues = 0x40,
+        NormalizeExposureTime = 0x40, Normalization = 0x40, NormalizedValues = 0x40, ForegroundSubVarExpTime = 0x40,
         SensitivityCalibrationSpectrum = 0x80, ApplyCalibration = 0x80, ApplySpectralCalibration = 0x80,
         CorrectIntensity = 0x80, CorrectSensitivity = 0x80, IntensityCalibration = 0x80, Sensitivity = 0x80,
         SensitivityCalibrationSpectrmSmoothing = 0x100, SensitivitySmoothing = 0x100,
@@ -50,7 +50,6 @@ namespace RgbDriverKit
         SamplNoDarktiming = 0x20000,
         Correction = 0x40000,
         ForegroundSubtraction = 0x80000,
-        ForegroundSubVarExpTime = 0x100000,
         LinearScaling = 0x200000,
         ZeroScaling = 0x400000
     }

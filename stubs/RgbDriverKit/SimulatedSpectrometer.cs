@@ -185,7 +185,8 @@ namespace RgbDriverKit
                 float raw = Math.Min(FullScale, Math.Max(0, Offset + x * (1 - Nonlinearity * x / FullScale)));
                 raw = (float)Math.Round(raw);
                 threadSpecBuffer[i] += raw;
-                threadMaxLevel = Math.Max(threadMaxLevel, raw);
+                // A clipped pixel counts with the light it got, so saturation reads as a load level above 1.
+                threadMaxLevel = Math.Max(threadMaxLevel, raw >= FullScale ? Offset + x * (1 - Nonlinearity * x / FullScale) : raw);
             }
         }
 

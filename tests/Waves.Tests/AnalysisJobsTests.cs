@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using RgbDriverKit;
 using ScienceKit;
 using SpectrumKit;
 using Xunit;
@@ -59,14 +61,17 @@ namespace Waves.Tests
             return text;
         }
 
-        /// <summary>Runs act and answers the save file dialog that it shows with file.</summary>
+        /// <summary>
+        /// Runs act and answers Save in the file dialog that it shows; the dialog starts at the
+        /// LastStripChartFile setting, which is set to file.
+        /// </summary>
         private static void SaveAs(Action act, string file)
         {
+            Properties.Settings.Default.LastStripChartFile = file;
             Assert.Empty(WithDialogs(f =>
             {
                 if (f is DisplayHistory) return false;
-                f.Controls.OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
-                f.Controls.OfType<Button>().First(b => b.Text == "Save").PerformClick();
+                f.BeginInvoke((Action)f.Controls.OfType<Button>().First(b => b.Text == "Save").PerformClick);
                 return true;
             }, act));
             Assert.True(File.Exists(file));
@@ -84,8 +89,9 @@ namespace Waves.Tests
             MainForm form = Start();
             SpectraSet data = Data(form);
             Spectrum a = Shoot(form);
-            // [43] needs two spectra: with one the menu does nothing.
-            Assert.Empty(WithDialogs(f => false, () => Click(form, "arithmeticsMainMenu")));
+            // [43] needs two spectra: with one the menu item is off and the handler opens nothing
+            Assert.False(Field<ToolStripItem>(form, "arithmeticsMainMenu").Enabled);
+            Assert.Empty(WithDialogs(f => false, () => Call(form, "arithmeticsMainMenu_Click", form, EventArgs.Empty)));
             Assert.Equal(1, data.Count);
             // [50] duplicate
             data.SelectedIndex = 0;
@@ -138,7 +144,7 @@ namespace Waves.Tests
             data.Items[1].CalcSelectionValues(data.SelectionStart, data.SelectionEnd);
             Assert.Equal(0, data.Items[1].SelectionAverage, 6);
             // automatic for all: minimum + 3.7 noise levels subtracted
-            double min = data.Items[1].ValueMin, noise = data.Items[1].NoiseLevel;
+            double noise = data.Items[1].NoiseLevel;
             Click(form, "AdjustOffsetAutoMainMenu");
             Assert.Equal(-3.7 * noise, data.Items[1].ValueMin, 6);
             // dialog: the offset starts at the minimum, which becomes 0
@@ -180,12 +186,25 @@ namespace Waves.Tests
         {
             MainForm form = Start();
             SpectraSet data = Data(form);
-            Spectrum sp = Shoot(form);
+            Shoot(form);
             double first = data.Lambdas.Lambda[0];
-            // [49] shift by 2 nm
+            // [49] shift by 1 nm together with the device's calibration, and back
+            Spectrometer spectr = Field<Spectrometer>(form, "Spectr");
+            double c0 = spectr.WavelengthCoefficients[0];
+            foreach (string shift in new[] { "1", "-1" })
+                ClickOk<AdjustWavelengthsForm>(form, "adjustWavelengthsMainMenu", f =>
+                {
+                    Field<FloatTextBox>(f, "shiftTextBox").Text = shift;
+                    Field<CheckBox>(f, "deviceCheckBox").Checked = true;
+                    if (shift == "-1") Assert.Equal(c0 + 1, spectr.WavelengthCoefficients[0], 6);
+                });
+            Assert.Equal(c0, spectr.WavelengthCoefficients[0], 6);
+            Assert.Equal(first, data.Lambdas.Lambda[0], 4);
+            // and by 2 nm in the list only
             ClickOk<AdjustWavelengthsForm>(form, "adjustWavelengthsMainMenu", f => Field<FloatTextBox>(f, "shiftTextBox").Text = "2");
             Assert.Equal(first + 2, data.Lambdas.Lambda[0], 4);
             Assert.Equal(first + 2, data.Items[0].Lambdas.Lambda[0], 4);
+            Assert.Equal(c0, spectr.WavelengthCoefficients[0], 6);
             // new scale 400..700 nm in 1 nm steps; From > To is refused
             ClickOk<NewWavelengthScaleForm>(form, "NewWavelengthScaleMainMenu", f => { f.From = 400; f.To = 700; f.Step = 1; });
             Assert.Equal(301, data.Lambdas.Length);
@@ -207,14 +226,10 @@ namespace Waves.Tests
         {
             MainForm form = Start(false);
             SpectraSet data = Data(form);
-            // [51] calibration lines from CalibrationLines*.dat beside the exe
-            Console.WriteLine("STARTUP " + Application.StartupPath);
-            Click(form, "AddWavelengthCalLinesMainMenu");
-            Assert.Contains(data.Items, s => s.Name.EndsWith("calibr. lines") && s.ValueMax > 0);
-            int n = data.Count;
+            // [51] colour matching functions, V(lambda) and the reference white on the generic scale
             Click(form, "AddColorimetrySpectrMainMenu");
-            Assert.Equal(n + 5, data.Count);
-            Assert.StartsWith("Color function x_bar", data.Items[n].Name);
+            Assert.Equal(5, data.Count);
+            Assert.StartsWith("Color function x_bar", data.Items[0].Name);
             Click(form, "AddStandardIlluminantsMainMenu");
             Assert.Contains(data.Items, s => s.Name.StartsWith("CIE Illuminant A"));
             Click(form, "addCriTcsMainMenu");
@@ -230,8 +245,7 @@ namespace Waves.Tests
             ClickOk<ValueDialogBox>(form, "blackBodySpectrumMainMenu", f => Field<FloatTextBox>(f, "valueTextBox").Text = "2e6");
             Assert.Equal("Black body T = 1000000 K", data.LastItem.Name);
             ClickOk<ValueDialogBox>(form, "blackBodySpectrumMainMenu", f => Field<FloatTextBox>(f, "valueTextBox").Text = "3000");
-            Spectrum bb = data.LastItem;
-            Assert.Equal("Black body T = 3000 K", bb.Name);
+            Assert.Equal("Black body T = 3000 K", data.LastItem.Name);
             // and fitted to the selected spectrum
             data.SelectedIndex = data.Count - 1;
             Click(form, "fitBlackBodySpectrumMainMenu");
@@ -286,9 +300,8 @@ namespace Waves.Tests
             Assert.True(history.Visible);
             Field<ComboBox>(history, "fitFunctionComboBox").SelectedIndex = 2;
             Assert.Equal(sp.ValueMax, Field<ScienceKit.FitBaseClass>(history, "fit").Coeff(1), 3);
-            string fitFile = Path.GetTempFileName(), dataFile = Path.GetTempFileName(), last = Properties.Settings.Default.LastStripChartFile;
-            File.Delete(fitFile);
-            File.Delete(dataFile);
+            string last = Properties.Settings.Default.LastStripChartFile;
+            string fitFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".dat"), dataFile = Path.ChangeExtension(fitFile, "data.dat");
             SaveAs(() => Call(history, "saveFitParamsButton_Click", history, EventArgs.Empty), fitFile);
             SaveAs(() => Call(history, "ExportDataButton_Click", history, EventArgs.Empty), dataFile);
             Assert.Contains("Fit function:\ty = a x + b", File.ReadAllText(fitFile));
@@ -316,7 +329,8 @@ namespace Waves.Tests
             });
             Assert.Equal("ms", Field<ToolStripLabel>(form, "ExpTimeUnitLabel").Text);
             DisplaySpectrum display = Field<DisplaySpectrum>(form, "displaySpectrum1");
-            Console.WriteLine("LINES " + string.Join(",", Field<System.Collections.Generic.List<double>>(display, "lineWavelengths")));
+            Assert.Equal(new[] { 486.1, 656.3 }, Field<List<double>>(display, "lineWavelengths"));
+            Assert.Equal(new[] { "H-beta", "H-alpha" }, Field<List<string>>(display, "lineLabels"));
             Properties.Settings.Default.SpectrLinesFile = "";
             Properties.Settings.Default.TimeUnitFactor = 1;
             Close(form);

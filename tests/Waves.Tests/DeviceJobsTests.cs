@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using RgbDriverKit;
 using ScienceKit;
@@ -19,10 +18,13 @@ namespace Waves.Tests
     {
         private static readonly string CalibrationFile = Path.Combine(CalibratedSpectrometer.CalibrationDataPath, "Calibration-Simulated spectrometer1.dat");
         private readonly byte[] userCalibration = File.Exists(CalibrationFile) ? File.ReadAllBytes(CalibrationFile) : null;
+        /// <summary>Light for the simulated spectrometer, which sees every open simulated laser.</summary>
+        private readonly SimulatedLaser laser = new SimulatedLaser();
 
-        /// <summary>Restores the user calibration that a job saved.</summary>
+        /// <summary>Switches the laser off and restores the user calibration that a job saved.</summary>
         public void Dispose()
         {
+            laser.Close();
             if (userCalibration != null)
                 File.WriteAllBytes(CalibrationFile, userCalibration);
             else
@@ -87,6 +89,7 @@ namespace Waves.Tests
             Directory.CreateDirectory(dir);
             using (MainForm form = Start())
             {
+                // The folder dialog starts in the folder chosen before; OK keeps it.
                 form.GetType().GetField("autosaveFolderPath", Members).SetValue(form, dir);
                 Assert.Empty(WithDialogs(f =>
                 {
@@ -114,7 +117,6 @@ namespace Waves.Tests
         public void BackgroundAndReferenceGiveTheRatioInThePreferredUnit()
         {
             IntensityUnits oldUnit = Properties.Settings.Default.PreferredRelativeUnit;
-            SimulatedLaser laser = new SimulatedLaser();
             laser.Open();
             using (MainForm form = Start())
             {
@@ -139,7 +141,6 @@ namespace Waves.Tests
                 Assert.False(Field<ToolStripButton>(form, "UseRefSpecToolStripButton").Enabled);
                 form.Close();
             }
-            laser.Close();
             Properties.Settings.Default.PreferredRelativeUnit = oldUnit;
         }
 
@@ -293,20 +294,17 @@ namespace Waves.Tests
         [Fact]
         public void UserDataIsSavedToAndLoadedFromAFile()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "userdata" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            string oldDir = Environment.CurrentDirectory;
-            Environment.CurrentDirectory = dir;
+            string file = Path.Combine(Path.GetTempPath(), "UserData_Simulated spectrometer_sn1.bin");
             using (MainForm form = Start())
             {
                 Device(form).UserData = null;
                 Assert.Equal(new[] { "MessageBoxForm: Cannot save user data to file OK" }, WithDialogs(f => false, () => Click(form, "SaveUserDataMainMenu")));
-                string file = Path.Combine(dir, "UserData_Simulated spectrometer_sn1.bin");
                 File.WriteAllBytes(file, new byte[] { 1, 2, 3 });
-                // The file dialogs start in the current folder with the device's default file name.
+                // The file dialogs offer the device's default file name; the test puts its folder in front.
                 Func<Form, bool> accept = f =>
                 {
                     if (f.GetType().Name != "DialogForm") return false;
+                    f.Controls.OfType<ComboBox>().First(c => c.Text == Path.GetFileName(file)).Text = file;
                     f.Controls.OfType<Button>().First(c => c.Text == "Open" || c.Text == "Save").PerformClick();
                     return true;
                 };
@@ -323,8 +321,7 @@ namespace Waves.Tests
                 Assert.Equal(new byte[] { 1, 2, 3 }, Device(form).UserData);
                 form.Close();
             }
-            Environment.CurrentDirectory = oldDir;
-            Directory.Delete(dir, true);
+            File.Delete(file);
         }
 
         [Fact]
@@ -350,15 +347,18 @@ namespace Waves.Tests
                 Assert.False(light.Laser.Enabled);
 
                 Click(form, "laserControlMainMenu");
-                LaserControlForm laser = Field<LaserControlForm>(form, "laserControlForm");
-                Assert.Empty(WithDialogs(PickSimulated, () => Field<Button>(laser, "OpenButton").PerformClick()));
-                Field<NumericUpDown>(laser, "StepsNumericUpDown").Value = 2;
-                Field<FloatTextBox>(laser, "FromTextBox").Value = 50;
-                Assert.Empty(WithDialogs(f => false, () => Field<Button>(laser, "GoButton").PerformClick()));
+                LaserControlForm control = Field<LaserControlForm>(form, "laserControlForm");
+                Assert.Empty(WithDialogs(PickSimulated, () => Field<Button>(control, "OpenButton").PerformClick()));
+                Field<NumericUpDown>(control, "StepsNumericUpDown").Value = 2;
+                Field<FloatTextBox>(control, "FromTextBox").Value = 50;
+                Assert.Empty(WithDialogs(f => false, () => Field<Button>(control, "GoButton").PerformClick()));
                 Assert.Equal(new[] { "Laser at 50 mW", "Laser at 100 mW" }, Data(form).Items.Skip(Data(form).Count - 2).Select(s => s.Name));
+                Assert.InRange(Data(form).LastItem.CCDLoadLevel, 0.65, 0.85);
+                // Closing the main window closes both lasers.
                 form.Close();
+                Assert.Null(light.Laser);
+                Assert.Null(Field<AdjustableLightSource>(control, "laser"));
             }
-            Assert.Equal(0, (float)typeof(SimulatedLaser).GetProperty("EmittedPower", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null));
         }
 
         [Fact]
