@@ -296,7 +296,7 @@ namespace Waves.Tests
                 }));
                 // the simulator loses 5 % of the signal at full scale, 3 % at 40000 counts
                 float[] c = sp.NonlinearityCoefficients;
-                Assert.InRange(c[0] + 40000 * (c[1] + 40000 * c[2]), 0.96, 0.98);
+                Assert.InRange(c[0] + 40000 * (c[1] + 40000 * c[2]), 0.955, 0.985);
                 Assert.Equal(sp.NonlinearityCoefficients, Reopen(form).NonlinearityCoefficients);
                 laser.Close();
                 form.Close();

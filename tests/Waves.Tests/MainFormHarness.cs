@@ -47,23 +47,32 @@ namespace Waves.Tests
         {
             List<string> unexpected = new List<string>();
             HashSet<Form> answered = new HashSet<Form>();
-            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
-            timer.Tick += (s, e) =>
+            // A timer does not tick again while its handler waits in a dialog that an answer opened, so a second
+            // one takes the forms that open meanwhile.
+            System.Windows.Forms.Timer[] timers = { new System.Windows.Forms.Timer { Interval = 100 }, new System.Windows.Forms.Timer { Interval = 150 } };
+            EventHandler tick = (s, e) =>
             {
                 foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
                 {
-                    if (!f.Visible || f is MainForm || answered.Contains(f)) continue;
-                    if (answer(f)) answered.Add(f);
-                    else if (f.Modal)
+                    if (!f.Visible || f is MainForm || !answered.Add(f)) continue;
+                    bool taken = false;
+                    try { taken = answer(f); }
+                    finally { if (!taken) answered.Remove(f); }
+                    if (taken) continue;
+                    if (f.Modal)
                     {
                         unexpected.Add(f.GetType().Name + ": " + f.Text + " " + string.Join(" ", f.Controls.Cast<Control>().Select(c => c.Text)));
                         f.Close();
                     }
                 }
             };
-            timer.Start();
+            foreach (System.Windows.Forms.Timer timer in timers)
+            {
+                timer.Tick += tick;
+                timer.Start();
+            }
             try { act(); }
-            finally { timer.Dispose(); }
+            finally { Array.ForEach(timers, t => t.Dispose()); }
             return unexpected;
         }
 
