@@ -227,7 +227,7 @@ namespace Waves.Tests
                 Colorimetry.GetBlackBodySpectrum(3000, wl).CopyTo(lamp.Value, 0);
                 SpectraSet refSet = new SpectraSet();
                 refSet.AddItem(lamp, false);
-                string refFile = Path.Combine(Path.GetTempPath(), "CalibrationJobsRef.spz");
+                string refFile = Path.Combine(Path.GetTempPath(), "CalibrationJobsRef" + Guid.NewGuid().ToString("N") + ".spz");
                 files.Add(refFile);
                 refSet.SaveSet(refFile, true);
 
@@ -253,7 +253,7 @@ namespace Waves.Tests
 
                 // the sensitivity spectrum, doubled, loaded as sensitivity file
                 data.Items[0].Multiply(2);
-                string sensFile = Path.Combine(Path.GetTempPath(), "CalibrationJobsSens.spz");
+                string sensFile = Path.Combine(Path.GetTempPath(), "CalibrationJobsSens" + Guid.NewGuid().ToString("N") + ".spz");
                 files.Add(sensFile);
                 data.Save(sensFile, 0, true);
                 Answer(() => Click(form, "LoadSensitivityFileMainMenu"), file: sensFile);
@@ -348,7 +348,7 @@ namespace Waves.Tests
                 Assert.Equal(4, meas.MeasuredSteps);
                 Assert.True(meas.Noise[3, 970] > 0 && meas.MinTimeNoise[970] > 0);
 
-                string file = Path.Combine(Path.GetTempPath(), "NoiseMeasurementData.bin");
+                string file = Path.Combine(Path.GetTempPath(), "NoiseMeasurementData" + Guid.NewGuid().ToString("N") + ".bin");
                 files.Add(file);
                 Answer(() => Press(f, "SaveDataButton"), file: file);
                 f.GetType().GetField("Meas", Members).SetValue(f, null);

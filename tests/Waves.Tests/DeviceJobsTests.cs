@@ -165,7 +165,7 @@ namespace Waves.Tests
                 Spectrum sample = Shoot(form);
                 for (int i = 0; i < sample.Length; i++)
                     sample.Value[i] = 4;
-                string file = Path.Combine(Path.GetTempPath(), "ReferenceSample.spz");
+                string file = Path.Combine(Path.GetTempPath(), "ReferenceSample" + Guid.NewGuid().ToString("N") + ".spz");
                 Data(form).Save(file, 0, false);
                 Properties.Settings.Default.ReferenceSampeSpectrumFile = file;
                 Properties.Settings.Default.UseReferenceSampleSpectrum = true;
