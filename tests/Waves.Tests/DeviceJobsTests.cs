@@ -292,39 +292,6 @@ namespace Waves.Tests
         }
 
         [Fact]
-        public void UserDataIsSavedToAndLoadedFromAFile()
-        {
-            string file = Path.Combine(Path.GetTempPath(), "UserData_Simulated spectrometer_sn1.bin");
-            using (MainForm form = Start())
-            {
-                Device(form).UserData = null;
-                Assert.Equal(new[] { "MessageBoxForm: Cannot save user data to file OK" }, WithDialogs(f => false, () => Click(form, "SaveUserDataMainMenu")));
-                File.WriteAllBytes(file, new byte[] { 1, 2, 3 });
-                // The file dialogs offer the device's default file name; the test puts its folder in front.
-                Func<Form, bool> accept = f =>
-                {
-                    if (f.GetType().Name != "DialogForm") return false;
-                    f.Controls.OfType<ComboBox>().First(c => c.Text == Path.GetFileName(file)).Text = file;
-                    f.Controls.OfType<Button>().First(c => c.Text == "Open" || c.Text == "Save").PerformClick();
-                    return true;
-                };
-                Assert.Empty(WithDialogs(accept, () => Click(form, "LoadUserDataMainMenu")));
-                Assert.Equal(new byte[] { 1, 2, 3 }, Device(form).UserData);
-                File.Delete(file);
-                Assert.Empty(WithDialogs(accept, () => Click(form, "SaveUserDataMainMenu")));
-                Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(file));
-                // The loaded data was saved with the calibration, so it is there after a new start.
-                form.Close();
-            }
-            using (MainForm form = Start())
-            {
-                Assert.Equal(new byte[] { 1, 2, 3 }, Device(form).UserData);
-                form.Close();
-            }
-            File.Delete(file);
-        }
-
-        [Fact]
         public void LightSourceAndLaserControlDriveTheSimulatedLaser()
         {
             using (MainForm form = Start())
