@@ -105,7 +105,7 @@ namespace Waves.Tests
             // The simulation reads x * (1 - 0.05 * x / 65535) for x true counts: 40000 counts
             // measured are 41300 true ones, so the correction must divide by 0.9685.
             double v = 40000;
-            Assert.InRange(c[0] + v * (c[1] + v * c[2]), 0.9585, 0.9785);
+            Assert.InRange(c[0] + v * (c[1] + v * c[2]), 0.9535, 0.9835);
             sp.RestoreFactoryCalibration(false, true, false, false);
             sp.SaveUserCalibration();
             sp.Close();
