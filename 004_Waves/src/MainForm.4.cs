@@ -238,8 +238,11 @@ namespace Waves {
                                 }
 
                                 // check exposure time and change if necessary
-                                if (ExpModeComboBox.SelectedIndex == 1) { // autoexposure
-                                    switch (AutoExposureStep(MaxTimeTextBox.Value * Properties.Settings.Default.TimeUnitFactor, false)) {
+                                // Total time mode is auto exposure up to the total time, capped at 4 s as in
+                                // takeSpectrumAndKeepIt, with the averaging filling the total time.
+                                float totalTime = TotalTimeTextBox.Value / Properties.Settings.Default.TimeUnitFactor;
+                                if (ExpModeComboBox.SelectedIndex >= 1) { // autoexposure
+                                    switch (AutoExposureStep(ExpModeComboBox.SelectedIndex == 1 ? MaxTimeTextBox.Value / Properties.Settings.Default.TimeUnitFactor : Math.Min(totalTime, 4), false)) {
                                         // 100 is simply any value above 4, so the stop check below
                                         // treats tooLow and hitMaxTime as final.
                                         case AutoExposureResults.tooLow: exposureBadCount = 100; break;
@@ -251,6 +254,12 @@ namespace Waves {
                                         case AutoExposureResults.hitMinTime: exposureBadCount++; break;
                                         case AutoExposureResults.hitMaxTime: exposureBadCount = 100; break;
                                     } // end switch
+                                    if (ExpModeComboBox.SelectedIndex == (int)ExposureMode.TotalTime) {
+                                        int avg = TotalTimeAveraging(totalTime);
+                                        // A shot with another averaging did not fill the total time.
+                                        if (avg != Spectr.Averaging && exposureBadCount == 0) { exposureBadCount = 1; }
+                                        UpdateAveraging(avg);
+                                    }
                                 } // end autoexposure
 
                                 // stop if current was single shot exposure and data is good

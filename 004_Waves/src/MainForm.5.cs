@@ -102,13 +102,7 @@ namespace Waves
                     } while (loopCounter != 30);
                     if (e.Averaging == -2)
                     {
-                        // Rounds the requested total time divided by the settled exposure time.
-                        // For example, 10 / 0.3 + 0.5 = 33.8, so 33 averages. The result is then
-                        // clamped to at least 1 and at most MaxAveraging and 3000.
-                        avg = (int)(e.AutoExposureMaxTime / Spectr.ExposureTime + 0.5f);
-                        if (avg < 1) avg = 1;
-                        if (avg > Spectr.MaxAveraging) avg = Spectr.MaxAveraging;
-                        if(avg > 3000) avg = 3000;
+                        avg = TotalTimeAveraging(e.AutoExposureMaxTime);
                     }
                 }
                
@@ -143,6 +137,21 @@ namespace Waves
             {
                     StatusDisplay = "Idle";
             }
+        }
+
+        /// <summary>
+        /// Averaging that fills the total time at the current exposure time.
+        /// </summary>
+        private int TotalTimeAveraging(float totalTime)
+        {
+            // Rounds the requested total time divided by the settled exposure time.
+            // For example, 10 / 0.3 + 0.5 = 33.8, so 33 averages. The result is then
+            // clamped to at least 1 and at most MaxAveraging and 3000.
+            int avg = (int)(totalTime / Spectr.ExposureTime + 0.5f);
+            if (avg < 1) avg = 1;
+            if (avg > Spectr.MaxAveraging) avg = Spectr.MaxAveraging;
+            if(avg > 3000) avg = 3000;
+            return avg;
         }
 
         private void baselineCorrectionMainMenu_Click(object sender, EventArgs e)
@@ -824,10 +833,14 @@ private void toggleAllPinsMainMenu_Click(object sender, EventArgs e)
         {
             using (FastSpectrumSeriesForm fsform = new FastSpectrumSeriesForm())
             {
+                // The series sets its own exposure time, so the previous value is restored
+                // afterwards.
+                float oldExpTime = Spectr.ExposureTime;
                 fsform.Spectrometer = Spectr as ThreadedCalibratedSpectrometer;
                 fsform.DataSet = dataSet;
                 fsform.ReadAllSpectra += new EventHandler(fastSpectrumSeries_ReadAllSpectra);
                 fsform.ShowDialog();
+                UpdateExpTime(oldExpTime);
             }
         }
         void fastSpectrumSeries_ReadAllSpectra(object sender, EventArgs e)

@@ -31,16 +31,18 @@ namespace RgbDriverKit
         CorrectNonlinearity = 0x1, CorectNonlinearity = 0x1, CorrectNonlin = 0x1, AdcNonlinCorrect = 0x1,
         SubtractDark = 0x2, CorrectDark = 0x2, DarkCorrection = 0x2, DarkCurrentCorrect = 0x2,
         RemovePermanentBadPixels = 0x4, RemoveBadPixels = 0x4,
-        AdjustOffset = 0x8, OffsetCorrect = 0x8, UseOffsetCalib = 0x8, FriendlyFormat = 0x8,
+        AdjustOffset = 0x8, OffsetCorrect = 0x8, FriendlyFormat = 0x8,
         RemoveTemporaryBadPixels = 0x10, Despike = 0x10, RemoveSpikes = 0x10,
         CompensateStraylight = 0x20, ApplyStraylightCorrection = 0x20,
         NormalizeExposureTime = 0x40, Normalization = 0x40, NormalizedValues = 0x40, ForegroundSubVarExpTime = 0x40,
-        SensitivityCalibrationSpectrum = 0x80, ApplyCalibration = 0x80, ApplySpectralCalibration = 0x80,
+        SensitivityCalibrationSpectrum = 0x80, ApplyCalibration = 0x80,
         CorrectIntensity = 0x80, CorrectSensitivity = 0x80, IntensityCalibration = 0x80, Sensitivity = 0x80,
         SensitivityCalibrationSpectrmSmoothing = 0x100, SensitivitySmoothing = 0x100,
         TrimmingBinning = 0x200,
         Smoothing = 0x400, SpectralSmoothing = 0x400, Denoise = 0x400,
         Scale16Bit = 0x800,
+        /// <summary>The steps that turn counts into a calibrated spectrum: exposure time and sensitivity.</summary>
+        ApplySpectralCalibration = NormalizeExposureTime | SensitivityCalibrationSpectrum,
         All = 0xFFF,
         WavelengthCalibration = 0x1000,
         Resampling = 0x2000, Interpolation = 0x2000,
@@ -50,6 +52,8 @@ namespace RgbDriverKit
         SamplNoDarktiming = 0x20000,
         Correction = 0x40000,
         ForegroundSubtraction = 0x80000,
+        /// <summary>Offset from a stored offset calibration, not from the dark pixels (AdjustOffset).</summary>
+        UseOffsetCalib = 0x100000,
         LinearScaling = 0x200000,
         ZeroScaling = 0x400000
     }

@@ -58,9 +58,8 @@ namespace RgbDriverKit
             numDarkPixels = DarkPixels;
             availableProcessingSteps = SpectrometerProcessing.AdjustOffset | SpectrometerProcessing.CorrectNonlinearity |
                 SpectrometerProcessing.SubtractDark | SpectrometerProcessing.RemovePermanentBadPixels |
-                SpectrometerProcessing.RemoveTemporaryBadPixels | SpectrometerProcessing.NormalizeExposureTime |
-                SpectrometerProcessing.SensitivityCalibrationSpectrum | SpectrometerProcessing.SensitivityCalibrationSpectrmSmoothing |
-                SpectrometerProcessing.Smoothing;
+                SpectrometerProcessing.NormalizeExposureTime |
+                SpectrometerProcessing.SensitivityCalibrationSpectrum | SpectrometerProcessing.SensitivityCalibrationSpectrmSmoothing;
             defaultProcessingSteps = SpectrometerProcessing.AdjustOffset | SpectrometerProcessing.CorrectNonlinearity |
                 SpectrometerProcessing.SubtractDark | SpectrometerProcessing.RemovePermanentBadPixels |
                 SpectrometerProcessing.NormalizeExposureTime;

@@ -22,5 +22,15 @@ namespace RgbDriverKit
         /// <summary>Full scale of the ADC minus the offset.</summary>
         public float SaturationValue;
         public SpectrometerProcessing AppliedProcessingSteps;
+
+        /// <summary>
+        /// A copy with a spectrum of its own.
+        /// </summary>
+        internal SpectrumData Copy()
+        {
+            SpectrumData d = (SpectrumData)MemberwiseClone();
+            d.Spectrum = (float[])Spectrum.Clone();
+            return d;
+        }
     }
 }

@@ -13,6 +13,8 @@ namespace RgbDriverKit
     public abstract class ThreadedCalibratedSpectrometer : CalibratedSpectrometer
     {
         protected Queue<SpectrumData> spectraQueue = new Queue<SpectrumData>();
+        /// <summary>Unprocessed copy of the spectrum GetSpectrum read last.</summary>
+        private SpectrumData lastSpectrum;
         protected Exception exposureThreadException;
         /// <summary>Sum of the exposures of the spectrum being taken; allocated before base.Open().</summary>
         protected float[] threadSpecBuffer;
@@ -92,6 +94,24 @@ namespace RgbDriverKit
                 d = spectraQueue.Dequeue();
             }
             return ProcessSpectrum(d);
+        }
+
+        /// <summary>
+        /// Spectrum of the last finished exposure: older unread spectra are dropped. Without a new one, the
+        /// last spectrum read is processed again with the steps selected now.
+        /// </summary>
+        public override float[] GetSpectrum()
+        {
+            lock (spectraQueue)
+            {
+                while (spectraQueue.Count > 1)
+                    spectraQueue.Dequeue();
+                if (spectraQueue.Count == 1)
+                    lastSpectrum = spectraQueue.Peek().Copy();
+                else if (lastSpectrum != null)
+                    spectraQueue.Enqueue(lastSpectrum.Copy());
+            }
+            return GetSpectrumData().Spectrum;
         }
 
         /// <summary>

@@ -311,18 +311,23 @@ namespace Waves.Tests
                 SimulatedLaser laser = OpenLaser(form);
                 PtcMeasurementData meas = null;
                 int steps = 0;
+                string adc = null;
                 Assert.Empty(Answer(() => Click(form, "photonTransferCurveMainMenu"), f => f is PhotonTransferCurveForm && Later(f, () =>
                 {
                     Field<NumericUpDown>(f, "NumSpectraNumericUpDown").Value = 3;
                     Press(f, "TakeButton");
                     meas = Field<PtcMeasurementData>(f, "Meas");
                     steps = meas.MeasuredSteps;
+                    adc = Field<Label>(f, "AdcBitsLabel").Text;
                     Press(f, "button1");
                     Press(f, "okButton");
                 })));
                 // an exposure series up to 1.5 times the time of full load
                 Assert.Equal(steps, meas.Signal.GetLength(0));
-                Assert.True(meas.SystemGain > 0);
+                // single exposures in ADC values without the offset: the simulated 16 bit sensor with a gain of 1
+                Assert.Equal("16 bit ADC", adc);
+                Assert.InRange(meas.SystemGain, 0.8, 1.2);
+                Assert.False(float.IsNaN(meas.DarkNoise));
                 Assert.Equal("Total QE [electrons/pJ]", Field<SpectraSet>(form, "dataSet").Items.Last().Name);
                 laser.Close();
                 form.Close();
@@ -347,6 +352,9 @@ namespace Waves.Tests
                 Assert.Equal(new[] { 0.001f, 0.002f, 0.004f, 0.008f }, meas.Intensities);
                 Assert.Equal(4, meas.MeasuredSteps);
                 Assert.True(meas.Noise[3, 970] > 0 && meas.MinTimeNoise[970] > 0);
+                // each step measures its own exposure time, and no spectrum is left unread
+                Assert.InRange(Enumerable.Range(770, 16).Sum(p => meas.Signal[3, p]) / Enumerable.Range(770, 16).Sum(p => meas.Signal[0, p]), 6, 10);
+                Assert.Equal(0, Field<Spectrometer>(form, "Spectr").AvailableSpectra);
 
                 string file = Path.Combine(Path.GetTempPath(), "NoiseMeasurementData" + Guid.NewGuid().ToString("N") + ".bin");
                 files.Add(file);

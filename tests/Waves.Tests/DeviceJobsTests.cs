@@ -222,6 +222,7 @@ namespace Waves.Tests
         {
             using (MainForm form = Start())
             {
+                float exposureTime = Device(form).ExposureTime;
                 Assert.Empty(WithDialogs(On<FastSpectrumSeriesForm>(f =>
                 {
                     Field<NumericUpDown>(f, "NumSpectraNumericUpDown").Value = 3;
@@ -230,6 +231,8 @@ namespace Waves.Tests
                     f.Close();
                 }), () => Click(form, "fastSpectrumSeriesMainMenu")));
                 Assert.Equal(new[] { "Spectrum 1", "Spectrum 2", "Spectrum 3" }, Data(form).Items.Select(s => s.Name));
+                Assert.All(Data(form).Items, s => Assert.Equal(0.002f, s.ExposureTime));
+                Assert.Equal(exposureTime, Device(form).ExposureTime);
 
                 Click(form, "measureTemporalNoiseMainMenu");
                 Spectrum average = Data(form).Items[3], deviation = Data(form).Items[4];
@@ -237,7 +240,7 @@ namespace Waves.Tests
                 Assert.Equal("Standard deviation", deviation.Name);
                 // Shot noise: the deviation grows with the square root of the signal.
                 double a = average.InterpolateValue(546), d = deviation.InterpolateValue(546);
-                Assert.InRange(d, 0.5 * Math.Sqrt(a / 0.002), 2 * Math.Sqrt(a / 0.002));
+                Assert.InRange(d, 0.5 * Math.Sqrt(a / exposureTime), 2 * Math.Sqrt(a / exposureTime));
                 form.Close();
             }
         }
@@ -267,26 +270,26 @@ namespace Waves.Tests
                     Field<CheckBox>(f, "RestoreWavelengthsCheckBox").Checked = true;
                     Field<Button>(f, "RestoreButton").PerformClick();
                     restored = Field<Label>(f, "RestoreStatusLabel").Text;
-                    Field<CheckBox>(f, "RemoveSpikesCheckBox").Checked = true;
+                    Field<CheckBox>(f, "SensitivitySmoothingCheckBox").Checked = true;
                     f.DialogResult = DialogResult.OK;
                 }), () => Click(form, "deviceConfigurationMainMenu")));
                 Assert.Equal("Factory calibration restored.", restored);
                 Assert.Equal(345, device.WavelengthCoefficients[0]);
-                Assert.True((device.ProcessingSteps & SpectrometerProcessing.RemoveSpikes) != 0);
+                Assert.True((device.ProcessingSteps & SpectrometerProcessing.SensitivitySmoothing) != 0);
 
                 Assert.Empty(WithDialogs(On<SelectProcessingForm>(f =>
                 {
-                    Field<CheckBox>(f, "SmoothingCheckBox").Checked = true;
+                    Field<CheckBox>(f, "CorrectNonlinearityCheckBox").Checked = false;
                     f.Close();
                 }), () => Click(form, "selectProcessingStepsMainMenu")));
-                Assert.True((device.ProcessingSteps & SpectrometerProcessing.Smoothing) != 0);
+                Assert.Equal(SpectrometerProcessing.None, device.ProcessingSteps & SpectrometerProcessing.CorrectNonlinearity);
 
                 Click(form, "readRawDataToolStripMenuItem");
                 Assert.Equal(SpectrometerProcessing.None, device.ProcessingSteps);
                 Spectrum raw = Shoot(form);
                 Assert.Equal(IntensityUnits.bareCounts, raw.IntensityUnit);
                 Click(form, "readRawDataToolStripMenuItem");
-                Assert.True((device.ProcessingSteps & SpectrometerProcessing.Smoothing) != 0);
+                Assert.Equal(SpectrometerProcessing.SensitivitySmoothing, device.ProcessingSteps & (SpectrometerProcessing.SensitivitySmoothing | SpectrometerProcessing.CorrectNonlinearity));
                 form.Close();
             }
         }

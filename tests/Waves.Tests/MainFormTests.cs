@@ -18,9 +18,9 @@ namespace Waves.Tests
         private static SpectraSet TakeSingleShot(MainForm form)
         {
             SpectraSet data = Field<SpectraSet>(form, "dataSet");
-            int count = data.Count;
+            DateTime start = DateTime.Now;
             Field<ToolStripButton>(form, "runOnceButton").PerformClick();
-            Assert.True(PumpUntil(() => data.Count > count && !(bool)form.GetType().GetProperty("AcquInProgress", Members).GetValue(form)));
+            Assert.True(PumpUntil(() => data.Count > 0 && data.LastItem.Date >= start && !(bool)form.GetType().GetProperty("AcquInProgress", Members).GetValue(form)));
             return data;
         }
 
@@ -51,14 +51,35 @@ namespace Waves.Tests
         }
 
         [Fact]
-        public void SingleShotShowsSpectrumInDataSet()
+        public void SingleShotShowsSpectrumInDataSetInEachExposureMode()
         {
             using (MainForm form = Start())
             {
                 SpectraSet data = TakeSingleShot(form);
+                Spectrometer device = Field<Spectrometer>(form, "Spectr");
                 Assert.Equal(1, data.Count);
-                Assert.Equal(Field<Spectrometer>(form, "Spectr").PixelCount, data.Items[0].Length);
+                Assert.Equal(device.PixelCount, data.Items[0].Length);
                 Assert.True(data.Items[0].ValueMax > 0);
+
+                // Auto exposure: the lamp alone would need more than the maximum of 500 ms.
+                ToolStripComboBox mode = Field<ToolStripComboBox>(form, "ExpModeComboBox");
+                mode.SelectedIndex = 1;
+                Field<FloatToolStripTextBox>(form, "MaxTimeTextBox").Value = 500;
+                TakeSingleShot(form);
+                Assert.Equal(0.5f, device.ExposureTime);
+
+                // Total time: auto exposure on the laser line, and averaging that fills 1000 ms.
+                SimulatedLaser laser = new SimulatedLaser { OutputPower = 100 };
+                laser.Open();
+                laser.Enabled = true;
+                mode.SelectedIndex = 2;
+                Field<FloatToolStripTextBox>(form, "TotalTimeTextBox").Value = 1000;
+                Spectrum total = TakeSingleShot(form).LastItem;
+                laser.Close();
+                mode.SelectedIndex = 0;
+                Assert.InRange(total.CCDLoadLevel, 0.7, 0.9);
+                Assert.True(total.Averaging > 1);
+                Assert.InRange(total.ExposureTime * total.Averaging, 1 - total.ExposureTime / 2, 1 + total.ExposureTime / 2);
                 form.Close();
             }
         }
