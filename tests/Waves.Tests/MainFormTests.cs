@@ -53,6 +53,8 @@ namespace Waves.Tests
         [Fact]
         public void SingleShotShowsSpectrumInDataSetInEachExposureMode()
         {
+            int unit = Properties.Settings.Default.TimeUnitFactor;
+            Properties.Settings.Default.TimeUnitFactor = 1000; // times in ms
             using (MainForm form = Start())
             {
                 SpectraSet data = TakeSingleShot(form);
@@ -82,6 +84,7 @@ namespace Waves.Tests
                 Assert.InRange(total.ExposureTime * total.Averaging, 1 - total.ExposureTime / 2, 1 + total.ExposureTime / 2);
                 form.Close();
             }
+            Properties.Settings.Default.TimeUnitFactor = unit;
         }
 
         [Fact]
