@@ -181,6 +181,12 @@ namespace Waves
 					showSoftwareModeWatermark = true;
 				}
 
+				// Points as page unit and a scale of 0.72 keep the drawing unit at 1/100 inch, in
+				// which the fonts below are sized (9 pt = 12.5 units). Mono's PostScript graphics
+				// places text in points whatever the page unit, lines in the page unit.
+				e.Graphics.PageUnit = GraphicsUnit.Point;
+				e.Graphics.ScaleTransform(0.72f, 0.72f);
+
 				// On a printer the graphics origin sits at the printable area's corner because
 				// OriginAtMargins is false, so subtracting that offset moves the origin to the
 				// margin corner; the preview starts at the page corner and needs only the margin
@@ -198,7 +204,7 @@ namespace Waves
 			// above a table.
 			if (printDoc.DefaultPageSettings.Landscape)
 			{
-				Font printFont = new Font("Microsoft Sans Serif", 9);
+				Font printFont = new Font("Microsoft Sans Serif", 9 / 0.72f, GraphicsUnit.World);
 				e.Graphics.Clip = new Region(new Rectangle(0, 0, twidth, theight));
 				DiagramControl diagr = displaySpectrum1.DrawDiagramToGraphics(e.Graphics, printFont, dataSet.Filename,
 																			  showSoftwareModeWatermark);
@@ -229,7 +235,7 @@ namespace Waves
 			}
 			else
 			{
-				Font smallFont = new Font("Microsoft Sans Serif", 7);
+				Font smallFont = new Font("Microsoft Sans Serif", 7 / 0.72f, GraphicsUnit.World);
 				float lh = e.Graphics.MeasureString("M", smallFont).Height;
 
 				// The diagram is clipped to the top half of the margin area; the clip is widened
@@ -379,13 +385,14 @@ namespace Waves
 							Bitmap bitmap = new Bitmap(
 								(int)(imgform.ImageWidth  / 25.4f * imgform.ImageResolution + 0.5f),
 								(int)(imgform.ImageHeight / 25.4f * imgform.ImageResolution + 0.5f));
-							// With the bitmap at resolution/96 dpi and PageUnit set to Inch, one
-							// drawing unit equals resolution/96 pixels, so the diagram is drawn in
-							// 1/96-inch units and scaled up; at 300 dpi one unit is 3.125 pixels.
+							// The diagram is drawn in 1/96-inch units, which the scale transform
+							// makes resolution/96 pixels (3.125 at 300 dpi); the bitmap at
+							// resolution/96 dpi gives the clip size in these units.
 							bitmap.SetResolution(imgform.ImageResolution/96f, imgform.ImageResolution/96f);
 
 							Graphics g = Graphics.FromImage(bitmap);
-							g.PageUnit = GraphicsUnit.Inch;
+							g.PageUnit = GraphicsUnit.Pixel;
+							g.ScaleTransform(imgform.ImageResolution/96f, imgform.ImageResolution/96f);
 							g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
 							// Clip size in drawing units, rounded: 1890 pixels / 3.125 = 604.8, so
 							// 605.

@@ -22,7 +22,8 @@ namespace Waves.Tests
     /// </summary>
     public class OutputJobsTests : IDisposable
     {
-        private static readonly string Temp = Path.Combine(Path.GetTempPath(), "output" + Guid.NewGuid().ToString("N"));
+        // Digits only: a printed page joins "ff" of the path into a ligature, which pdftotext does not read back.
+        private static readonly string Temp = Path.Combine(Path.GetTempPath(), "output" + BitConverter.ToUInt64(Guid.NewGuid().ToByteArray(), 0));
 
         public void Dispose()
         {
@@ -52,10 +53,10 @@ namespace Waves.Tests
 
         /// <summary>
         /// Runs act and answers its dialogs: a file dialog with file, the image size dialog with 50 x 40 mm at
-        /// 100 dpi, the print dialog with the PDF printer (portrait if asked), a message box with reply.
+        /// dpi (100 unless asked), the print dialog with the PDF printer (portrait if asked), a message box with reply.
         /// Returns the message boxes as "caption: text".
         /// </summary>
-        private static List<string> Answer(Action act, string file = null, DialogResult reply = DialogResult.OK, bool portrait = false)
+        private static List<string> Answer(Action act, string file = null, DialogResult reply = DialogResult.OK, bool portrait = false, int dpi = 100)
         {
             List<string> messages = new List<string>();
             List<string> unexpected = WithDialogs(f =>
@@ -74,7 +75,7 @@ namespace Waves.Tests
                 {
                     size.ImageWidth = 50;
                     size.ImageHeight = 40;
-                    size.ImageResolution = 100;
+                    size.ImageResolution = dpi;
                     size.DialogResult = DialogResult.OK;
                 }
                 else if (f is PrintForm print)
@@ -115,6 +116,12 @@ namespace Waves.Tests
             return n;
         }
 
+        /// <summary>Tells whether a pixel within r has a colour that fits.</summary>
+        private static bool HasPixel(Bitmap bm, Rectangle r, Func<Color, bool> fits)
+        {
+            return Enumerable.Range(0, r.Width * r.Height).Any(i => fits(bm.GetPixel(r.X + i % r.Width, r.Y + i / r.Width)));
+        }
+
         [Fact]
         public void FileImportLogTellsWhatTheLastFileHeld()
         {
@@ -142,6 +149,7 @@ namespace Waves.Tests
                 List<string> messages = new List<string>();
                 foreach (string ext in new[] { "pdf", "png", "tif", "bmp", "jpg" })
                     messages.AddRange(Answer(() => Click(form, "exportDiagramToolStripMenuItem"), Path.Combine(Temp, "diagram." + ext)));
+                messages.AddRange(Answer(() => Click(form, "exportDiagramToolStripMenuItem"), Path.Combine(Temp, "diagram300.png"), dpi: 300));
 
                 // The simulated spectrometer is no Qstick or RgbSpectrometer: the notice comes once, the
                 // watermark goes into every file.
@@ -161,6 +169,20 @@ namespace Waves.Tests
                     }
                 Assert.Equal(50f, Properties.Settings.Default.ExportImageWidth);
 
+                // At 300 dpi the text sits where it sits at 100 dpi, scaled: each grey pixel of the tick labels and
+                // axis titles at 100 dpi has a dark pixel within 4 pixels of its place, times 3, at 300 dpi.
+                using (Bitmap small = new Bitmap(Path.Combine(Temp, "diagram.png")), large = new Bitmap(Path.Combine(Temp, "diagram300.png")))
+                {
+                    Assert.Equal(new Size(591, 472), large.Size);
+                    Func<Color, bool> dark = c => Math.Max(c.R, Math.Max(c.G, c.B)) < 110;
+                    Point[] text = (from x in Enumerable.Range(0, small.Width) from y in Enumerable.Range(0, small.Height)
+                                    let c = small.GetPixel(x, y) where dark(c) && c.R > 0 && c.R == c.B select new Point(x, y)).ToArray();
+                    int near = text.Count(p => (from x in Enumerable.Range(3 * p.X - 12, 27) from y in Enumerable.Range(3 * p.Y - 12, 27)
+                                                where x >= 0 && y >= 0 && x < large.Width && y < large.Height select large.GetPixel(x, y)).Any(dark));
+                    Assert.InRange(text.Length, 200, 1000);
+                    Assert.InRange(near, text.Length * 9 / 10, text.Length);
+                }
+
                 // An extension of no known format writes nothing.
                 string gif = Path.Combine(Temp, "diagram.gif");
                 Assert.Equal("Can't export diagram: Unknown file format '.gif'.", Answer(() => Click(form, "exportDiagramToolStripMenuItem"), gif).Single());
@@ -176,34 +198,33 @@ namespace Waves.Tests
             // The PDF printer of CUPS writes each job into PDF in the user's home folder.
             string dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF");
             Directory.CreateDirectory(dir);
-            string[] before = Directory.GetFiles(dir);
             using (MainForm form = StartWithFile(out SpectraSet data))
             {
-                Assert.StartsWith("Evaluation mode: A watermark logo will be included on the printed page.", Answer(() => Click(form, "printMainMenu")).Single());
-                string page = null;
-                Assert.True(PumpUntil(() => (page = Directory.GetFiles(dir).Except(before)
-                    .FirstOrDefault(f => Poppler("pdftotext", "\"" + f + "\" -").Contains(data.Filename))) != null, 60));
-                Assert.Contains(" image ", Poppler("pdfimages", "-list \"" + page + "\""));
-                File.Delete(page);
-
-                // libgdiplus's PostScript output misplaces and clips text (legend, axis labels, table cells), so the
-                // layouts are checked in a bitmap: the legend of landscape pages and the table of portrait pages
-                // below the diagram, Led B in red, and the watermark.
-                System.Drawing.Printing.PrintDocument doc = Field<System.Drawing.Printing.PrintDocument>(form, "printDoc");
+                // Each layout is printed and its page drawn at 100 dpi, where a unit of the page code is a pixel: the
+                // legend of the landscape page, the table below the diagram of the portrait page (Led B in red), the x
+                // tick labels below the x axis 40 units above the diagram's bottom, and the watermark.
+                List<string> messages = new List<string>();
                 foreach (bool landscape in new[] { true, false })
-                    using (Bitmap bm = landscape ? new Bitmap(1169, 827) : new Bitmap(827, 1169))
-                    using (Graphics g = Graphics.FromImage(bm))
+                {
+                    string[] before = Directory.GetFiles(dir);
+                    messages.AddRange(Answer(() => Click(form, "printMainMenu"), portrait: !landscape));
+                    string page = null;
+                    Assert.True(PumpUntil(() => (page = Directory.GetFiles(dir).Except(before)
+                        .FirstOrDefault(f => Poppler("pdftotext", "\"" + f + "\" -").Contains(data.Filename))) != null, 60));
+                    Assert.Contains(" image ", Poppler("pdfimages", "-list \"" + page + "\""));
+                    Poppler("pdftoppm", "-png -r 100 -singlefile \"" + page + "\" \"" + Path.Combine(Temp, "page") + "\"");
+                    File.Delete(page);
+                    using (Bitmap bm = new Bitmap(Path.Combine(Temp, "page.png")))
                     {
-                        g.Clear(Color.White);
-                        doc.DefaultPageSettings.Landscape = landscape;
                         Rectangle margins = new Rectangle(100, 100, bm.Width - 200, bm.Height - 200);
-                        Call(form, "printDoc_PrintPage", form, new System.Drawing.Printing.PrintPageEventArgs(g, margins,
-                            new Rectangle(Point.Empty, bm.Size), doc.DefaultPageSettings));
+                        int axis = 100 + (landscape ? margins.Height : margins.Height / 2) - 40;
                         Rectangle text = landscape ? new Rectangle(880, 200, 190, 80) : new Rectangle(100, 100 + margins.Height / 2, margins.Width, 200);
-                        Assert.Contains(Enumerable.Range(0, text.Width * text.Height).Select(i => bm.GetPixel(text.X + i % text.Width, text.Y + i / text.Width)),
-                            c => c.R > 200 && c.G < 80 && c.B < 80);
+                        Assert.True(HasPixel(bm, text, c => c.R > 200 && c.G < 80 && c.B < 80));
+                        Assert.True(HasPixel(bm, new Rectangle(250, axis + 3, margins.Width - 200, 12), c => c.R < 110 && c.R == c.B));
                         Assert.InRange(WatermarkPixels(bm, new Rectangle(bm.Width / 2, 100, bm.Width / 2 - 100, margins.Height / 4)), 2000, 30000);
                     }
+                }
+                Assert.StartsWith("Evaluation mode: A watermark logo will be included on the printed page.", messages.Single());
                 form.Close();
             }
         }
