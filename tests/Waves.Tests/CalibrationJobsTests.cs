@@ -58,8 +58,7 @@ namespace Waves.Tests
                 }
                 if (!(f.GetType().GetField("owner", Members)?.GetValue(f) is FileDialog dialog) || file == null)
                     return false;
-                ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", Members).GetValue(dialog)).Text = file;
-                ((Button)typeof(FileDialog).GetField("openSaveButton", Members).GetValue(dialog)).PerformClick();
+                AnswerFileDialog(dialog, file);
                 return true;
             }, act));
             return messages;

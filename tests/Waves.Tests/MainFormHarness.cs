@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -103,6 +104,20 @@ namespace Waves.Tests
             });
             Assert.Empty(unexpected);
             return form;
+        }
+
+        /// <summary>
+        /// Answers Mono's form of a file dialog with file. The dialog is first moved to the file's folder: it refuses
+        /// any file while its own folder is missing, as the desktop folder it falls back to is on a machine without
+        /// a desktop.
+        /// </summary>
+        public static void AnswerFileDialog(FileDialog dialog, string file)
+        {
+            object view = typeof(FileDialog).GetField("mwfFileView", Members).GetValue(dialog);
+            view.GetType().GetMethod("ChangeDirectory", new[] { typeof(object), typeof(string), typeof(string) })
+                .Invoke(view, new object[] { null, Path.GetDirectoryName(file), typeof(FileDialog).GetProperty("CustomFilter", Members).GetValue(dialog) });
+            ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", Members).GetValue(dialog)).Text = file;
+            ((Button)typeof(FileDialog).GetField("openSaveButton", Members).GetValue(dialog)).PerformClick();
         }
 
         /// <summary>Clicks the menu item or tool bar button that MainForm holds in the field of that name.</summary>

@@ -68,8 +68,7 @@ namespace Waves.Tests
                 }
                 else if (f.GetType().GetField("owner", Members)?.GetValue(f) is FileDialog dialog && file != null)
                 {
-                    ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", Members).GetValue(dialog)).Text = file;
-                    ((Button)typeof(FileDialog).GetField("openSaveButton", Members).GetValue(dialog)).PerformClick();
+                    AnswerFileDialog(dialog, file);
                 }
                 else if (f is SelectImageSizeForm size)
                 {
