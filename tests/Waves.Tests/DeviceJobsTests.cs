@@ -295,6 +295,37 @@ namespace Waves.Tests
         }
 
         [Fact]
+        public void UserDataIsSavedToAndLoadedFromAFile()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "UserData" + Guid.NewGuid().ToString("N") + ".bin");
+            Func<Form, bool> accept = f =>
+            {
+                if (!(f.GetType().GetField("owner", Members)?.GetValue(f) is FileDialog dialog)) return false;
+                AnswerFileDialog(dialog, file);
+                return true;
+            };
+            using (MainForm form = Start())
+            {
+                Device(form).UserData = null;
+                Assert.Equal(new[] { "MessageBoxForm: Cannot save user data to file OK" }, WithDialogs(f => false, () => Click(form, "SaveUserDataMainMenu")));
+                File.WriteAllBytes(file, new byte[] { 1, 2, 3 });
+                Assert.Empty(WithDialogs(accept, () => Click(form, "LoadUserDataMainMenu")));
+                Assert.Equal(new byte[] { 1, 2, 3 }, Device(form).UserData);
+                File.Delete(file);
+                Assert.Empty(WithDialogs(accept, () => Click(form, "SaveUserDataMainMenu")));
+                Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(file));
+                form.Close();
+            }
+            // The loaded data was saved with the calibration, so it is there after a new start.
+            using (MainForm form = Start())
+            {
+                Assert.Equal(new byte[] { 1, 2, 3 }, Device(form).UserData);
+                form.Close();
+            }
+            File.Delete(file);
+        }
+
+        [Fact]
         public void LightSourceAndLaserControlDriveTheSimulatedLaser()
         {
             using (MainForm form = Start())
