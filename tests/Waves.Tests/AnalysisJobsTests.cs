@@ -13,10 +13,22 @@ namespace Waves.Tests
 {
     /// <summary>
     /// Processing and analysis jobs of the Analysis and Tools menus, run from the main window on spectra of
-    /// the simulated spectrometer or on reference curves.
+    /// the simulated spectrometer or on reference curves. Shifting the device's wavelengths saves its user
+    /// calibration file, which is put back as it was afterwards.
     /// </summary>
-    public class AnalysisJobsTests
+    public class AnalysisJobsTests : IDisposable
     {
+        private static readonly string CalibrationFile = Path.Combine(CalibratedSpectrometer.CalibrationDataPath, "Calibration-Simulated spectrometer1.dat");
+        private readonly byte[] userCalibration = File.Exists(CalibrationFile) ? File.ReadAllBytes(CalibrationFile) : null;
+
+        public void Dispose()
+        {
+            if (userCalibration != null)
+                File.WriteAllBytes(CalibrationFile, userCalibration);
+            else
+                File.Delete(CalibrationFile);
+        }
+
         private static SpectraSet Data(MainForm form)
         {
             return Field<SpectraSet>(form, "dataSet");

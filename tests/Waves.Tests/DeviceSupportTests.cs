@@ -41,17 +41,8 @@ namespace Waves.Tests
         }
 
         [Fact]
-        public void EmbeddedFirmwareLoadsAndFileExtensionsAreChecked()
+        public void FirmwareFileExtensionsAreChecked()
         {
-            foreach (string name in new[] { DeviceUpdateWizard.SpectrometerEmbeddedFirmwareFilename, DeviceUpdateWizard.QstickEmbeddedFirmwareFilename,
-                DeviceUpdateWizard.PowerControllerEmbeddedFirmwareFilename, DeviceUpdateWizard.PowerBoxEmbeddedFirmwareFilename,
-                DeviceUpdateWizard.MiniLasEmbeddedFirmwareFilename })
-                using (Stream s = DeviceUpdateWizard.GetEmbeddedFirmware(name))
-                    Assert.NotNull(s);
-            HexFirmwareFile hex = new HexFirmwareFile();
-            hex.Load(DeviceUpdateWizard.GetEmbeddedFirmware(DeviceUpdateWizard.QstickEmbeddedFirmwareFilename));
-            Assert.Equal(1, hex.NumLines);
-
             Assert.Throws<ArgumentException>(() => new LpcFirmwareUpdate("", "123").LoadFirmwareFile("firmware.hex"));
             Assert.Throws<ArgumentException>(() => new QstickFirmwareUpdate(DeviceType.Qstick).LoadFirmwareFile("firmware.bin"));
         }

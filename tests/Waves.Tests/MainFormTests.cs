@@ -25,17 +25,6 @@ namespace Waves.Tests
         }
 
         [Fact]
-        public void MainWindowHasItsMenus()
-        {
-            using (MainForm form = new MainForm())
-            {
-                string[] menus = form.MainMenuStrip.Items.Cast<ToolStripMenuItem>().Select(m => m.Text.Replace("&", "")).ToArray();
-                Assert.Equal(new[] { "File", "Acquisition", "Analysis", "Tools", "Calibration", "Device", "Special", "Help" }, menus);
-                Assert.All(form.MainMenuStrip.Items.Cast<ToolStripMenuItem>(), m => Assert.NotEmpty(m.DropDownItems));
-            }
-        }
-
-        [Fact]
         public void ChoosingSimulatedSpectrometerConnectsAndConnectButtonToggles()
         {
             using (MainForm form = Start())

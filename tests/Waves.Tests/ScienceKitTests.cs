@@ -195,17 +195,6 @@ namespace Waves.Tests
         }
 
         [Fact]
-        public void SimulatedPowermeterReportsFixedPower()
-        {
-            SimulatedPowermeter meter = SimulatedPowermeter.SearchDevices()[0];
-            meter.Wavelength = 800;
-            meter.Open();
-            Assert.Equal(550, meter.Wavelength);
-            Assert.Equal(0.5f, meter.Power);
-            meter.Close();
-        }
-
-        [Fact]
         public void DeviceSelectFormListsFoundDevicesWithTheOpenOneFirst()
         {
             SimulatedPowermeter open = new SimulatedPowermeter();

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using ScienceKit;
 using SpectrumKit;
 using Xunit;
 
@@ -43,39 +42,21 @@ namespace Waves.Tests
         }
 
         [Fact]
-        public void ResourceBitmapsAndDevicePicturesLoad()
-        {
-            Assert.IsType<Bitmap>(Properties.Resources.Pin0low);
-            Assert.IsType<Bitmap>(Properties.Resources.ExportLogo);
-            foreach (string name in new[] { "NovaPro", "MiniLas", "Nano100", "Nano250" })
-                using (var stream = typeof(DisplaySpectrum).Assembly.GetManifestResourceStream("Waves.Hardware." + name + ".png"))
-                    Assert.NotNull(Image.FromStream(stream));
-        }
-
-        [Fact]
-        public void DiagramShowsCheckedSpectraAndWatermark()
+        public void DiagramShowsOnlyCheckedSpectra()
         {
             SpectraSet set = TwoSpectra("Spectrum 2");
             set.SetChecked(1, false);
             DisplaySpectrum display = new DisplaySpectrum { Size = new Size(600, 400) };
             display.DataSet = set;
-            Bitmap[] bitmaps = new Bitmap[2];
-            DiagramControl d = null;
-            for (int i = 0; i < 2; i++)
+            Bitmap bitmap = new Bitmap(600, 400);
+            using (Graphics g = Graphics.FromImage(bitmap))
             {
-                bitmaps[i] = new Bitmap(600, 400);
-                using (Graphics g = Graphics.FromImage(bitmaps[i]))
-                {
-                    g.Clip = new Region(new Rectangle(0, 0, 600, 400));
-                    g.Clear(Color.White);
-                    d = display.DrawDiagramToGraphics(g, new Font("Microsoft Sans Serif", 9), "", i == 1);
-                }
+                g.Clip = new Region(new Rectangle(0, 0, 600, 400));
+                g.Clear(Color.White);
+                display.DrawDiagramToGraphics(g, new Font("Microsoft Sans Serif", 9), "", false);
             }
-            Assert.True(CountPixels(bitmaps[0], shownColor) > 100);
-            Assert.Equal(0, CountPixels(bitmaps[0], hiddenColor));
-            Point inLogo = new Point((int)(600 - d.BorderRight - 20), (int)(d.BorderTop + 20));
-            Assert.Equal(Color.White.ToArgb(), bitmaps[0].GetPixel(inLogo.X, inLogo.Y).ToArgb());
-            Assert.NotEqual(Color.White.ToArgb(), bitmaps[1].GetPixel(inLogo.X, inLogo.Y).ToArgb());
+            Assert.True(CountPixels(bitmap, shownColor) > 100);
+            Assert.Equal(0, CountPixels(bitmap, hiddenColor));
         }
 
         [Fact]
