@@ -332,6 +332,7 @@ namespace Waves.Tests
         {
             string lines = Path.GetTempFileName();
             File.WriteAllText(lines, "486,1\tH-beta\n656.3\tH-alpha\nnot a line\n");
+            int unit = Properties.Settings.Default.TimeUnitFactor;
             MainForm form = Start(false);
             // [58] options OK applies the settings; [59] marker lines come from SpectrLinesFile
             ClickOk<OptionsForm>(form, "optionsToolStripMenuItem", f =>
@@ -344,7 +345,7 @@ namespace Waves.Tests
             Assert.Equal(new[] { 486.1, 656.3 }, Field<List<double>>(display, "lineWavelengths"));
             Assert.Equal(new[] { "H-beta", "H-alpha" }, Field<List<string>>(display, "lineLabels"));
             Properties.Settings.Default.SpectrLinesFile = "";
-            Properties.Settings.Default.TimeUnitFactor = 1;
+            Properties.Settings.Default.TimeUnitFactor = unit;
             Close(form);
             File.Delete(lines);
         }
