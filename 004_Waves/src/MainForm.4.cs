@@ -256,8 +256,9 @@ namespace Waves {
                                     } // end switch
                                     if (ExpModeComboBox.SelectedIndex == (int)ExposureMode.TotalTime) {
                                         int avg = TotalTimeAveraging(totalTime);
-                                        // A shot with another averaging did not fill the total time.
-                                        if (avg != Spectr.Averaging && exposureBadCount == 0) { exposureBadCount = 1; }
+                                        // A shot with another averaging or exposure time did not fill the total time,
+                                        // also when the exposure time has just been stopped at its maximum.
+                                        if ((avg != Spectr.Averaging || PendingData.ExposureTime != Spectr.ExposureTime) && (exposureBadCount == 0 || exposureBadCount == 100)) { exposureBadCount = 1; }
                                         UpdateAveraging(avg);
                                     }
                                 } // end autoexposure

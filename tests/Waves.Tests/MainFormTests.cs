@@ -59,12 +59,20 @@ namespace Waves.Tests
                 TakeSingleShot(form);
                 Assert.Equal(0.5f, device.ExposureTime);
 
+                // Total time on the lamp alone: 50 ms x 2 before, the exposure time stops at 1000 ms
+                // and the kept spectrum is 1 s x 1.
+                mode.SelectedIndex = 2;
+                Field<FloatToolStripTextBox>(form, "TotalTimeTextBox").Value = 1000;
+                Call(form, "UpdateExpTime", 0.05f);
+                Call(form, "UpdateAveraging", 2);
+                Spectrum dim = TakeSingleShot(form).LastItem;
+                Assert.Equal(1f, dim.ExposureTime);
+                Assert.Equal(1, dim.Averaging);
+
                 // Total time: auto exposure on the laser line, and averaging that fills 1000 ms.
                 SimulatedLaser laser = new SimulatedLaser { OutputPower = 100 };
                 laser.Open();
                 laser.Enabled = true;
-                mode.SelectedIndex = 2;
-                Field<FloatToolStripTextBox>(form, "TotalTimeTextBox").Value = 1000;
                 Spectrum total = TakeSingleShot(form).LastItem;
                 laser.Close();
                 mode.SelectedIndex = 0;
