@@ -88,6 +88,7 @@ namespace RgbDriverKit
                 DoMirrorSpectrum(d.Spectrum);
             DoCorrectNonlinearity(d);
             DoCorrectDark(d);
+            DoRemoveTemporaryBadPixels(d);
             DoIntensityCalculation(d);
             loadLevel = d.LoadLevel;
             timeStamp = d.TimeStamp;
@@ -497,16 +498,26 @@ namespace RgbDriverKit
         }
 
         /// <summary>
-        /// Spike removal, called by the Qseries and SpectronicDevicesBoard classes. No device that opens
-        /// here offers the step, so it is not applied and the spectrum's applied steps do not list it.
+        /// Replaces single pixels that stand out from both neighbours far beyond the noise (spikes).
         /// </summary>
         protected void DoRemoveTemporaryBadPixels(SpectrumData d)
         {
+            if (!Applies(d, SpectrometerProcessing.RemoveTemporaryBadPixels))
+                return;
+            float[] s = d.Spectrum;
+            for (int i = 1; i < s.Length - 1; i++)
+            {
+                float m = (s[i - 1] + s[i + 1]) / 2;
+                float limit = 5 * (float)Math.Sqrt(Math.Max(Math.Abs(m), 1)) + Math.Abs(s[i - 1] - s[i + 1]);
+                if (Math.Abs(s[i] - m) > limit)
+                    s[i] = m;
+            }
+            d.AppliedProcessingSteps |= SpectrometerProcessing.RemoveTemporaryBadPixels;
         }
 
         /// <summary>
-        /// Normalises to counts per second and divides by the sensitivity (smoothed if selected), as the
-        /// steps select.
+        /// Normalises to counts per second, divides by the sensitivity (smoothed if selected) and smooths
+        /// the spectrum over 5 pixels, as the steps select.
         /// </summary>
         protected void DoIntensityCalculation(SpectrumData d)
         {
@@ -530,6 +541,20 @@ namespace RgbDriverKit
                 d.AppliedProcessingSteps |= SpectrometerProcessing.SensitivityCalibrationSpectrum;
                 if (smooth)
                     d.AppliedProcessingSteps |= SpectrometerProcessing.SensitivityCalibrationSpectrmSmoothing;
+            }
+            if (Applies(d, SpectrometerProcessing.Smoothing))
+            {
+                float[] r = new float[s.Length];
+                for (int i = 0; i < s.Length; i++)
+                {
+                    float sum = 0;
+                    int n = 0;
+                    for (int j = Math.Max(0, i - 2); j <= Math.Min(s.Length - 1, i + 2); j++, n++)
+                        sum += s[j];
+                    r[i] = sum / n;
+                }
+                d.Spectrum = r;
+                d.AppliedProcessingSteps |= SpectrometerProcessing.Smoothing;
             }
         }
 
