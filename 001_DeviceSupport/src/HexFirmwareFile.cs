@@ -106,8 +106,10 @@ namespace DeviceSupport
                         // 0x9D000000 is measured from.
                         physAdress = normAddress | 0x80000000;
 
-                        // Records at or above this address are left out of the buffer and the CRC.
-                        if (physAdress >= 0x9FF00000)
+                        // Records at or above this address, or outside the buffer, are left out of
+                        // the buffer and the CRC.
+                        if (physAdress >= 0x9FF00000 ||
+                            physAdress - 0x9D000000 > binBuffer.Length - recordHex[0])
                         {
                             // not in RAM
                             break;

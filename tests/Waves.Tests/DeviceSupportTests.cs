@@ -25,14 +25,16 @@ namespace Waves.Tests
         [Fact]
         public void HexFileGivesFlashRangeAndCrc()
         {
-            string hex = HexRecord(0, 4, 0x1D, 0x00) + "\r\n" + HexRecord(0x10, 0, 1, 2, 3, 4) + "\r\n" + HexRecord(0, 1);
+            // the configuration word in boot flash (0x1FC02FF0) stays out of the buffer and the CRC
+            string hex = HexRecord(0, 4, 0x1D, 0x00) + "\r\n" + HexRecord(0x10, 0, 1, 2, 3, 4) + "\r\n"
+                + HexRecord(0, 4, 0x1F, 0xC0) + "\r\n" + HexRecord(0x2FF0, 0, 0xD9, 0xFF) + "\r\n" + HexRecord(0, 1);
             HexFirmwareFile file = new HexFirmwareFile();
             file.Load(new MemoryStream(Encoding.ASCII.GetBytes(hex)));
             uint start, length;
             ushort crc;
             file.VerifyFlash(out start, out length, out crc);
 
-            Assert.Equal(3, file.NumLines);
+            Assert.Equal(5, file.NumLines);
             Assert.Equal(0x9D000010u, start);
             Assert.Equal(4u, length);
             Assert.Equal(QstickBootloader.CalculateCrc(new byte[] { 1, 2, 3, 4 }, 0, 4), crc);
