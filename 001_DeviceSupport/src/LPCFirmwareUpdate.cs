@@ -78,6 +78,8 @@ namespace DeviceSupport
 			lpc.BaudRate = 115200;
 			lpc.CrystalFrequency = 12000;
 			lpc.Open();
+			try
+			{
 			lpc.WriteStringBootloader(@"A 0");
 			AddLogNewLine("Unlocking device for update", 3);
 			// Flash write and erase commands are rejected until this unlock command has been sent.
@@ -179,7 +181,11 @@ namespace DeviceSupport
 				lpc.WriteStringBootloaderWithoutReply(@"G 0 T");
 			else
 				lpc.WriteStringBootloaderWithoutReply(@"G 0 A");
-			lpc.Close();
+			}
+			finally
+			{
+				lpc.Close();
+			}
 			DoProcessMessages();
 			// Pausing while pumping messages lets the UI stay responsive as the device restarts.
 			Thread.Sleep(500);
