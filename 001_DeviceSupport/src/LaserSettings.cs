@@ -180,7 +180,7 @@ namespace DeviceSupport
         /// should be stored.</param>
         public void SaveToIniFile(IniFile Ini, string IniSection)
         {
-            // Mirrors LoadFromIniFile: indices 0 and 1 and LoopControlType are not written, so a
+            // Mirrors LoadFromIniFile: indices 0 and 1 are not written, so a
             // load after a save leaves them at their defaults.
             for (int i = 2; i < numItems; i++)
             {
@@ -189,6 +189,7 @@ namespace DeviceSupport
             Ini.WriteString(IniSection, "PartNumber", PartNumber);
             Ini.WriteString(IniSection, "Manufacturer", Manufacturer);
             Ini.WriteString(IniSection, "DeviceDescription", DeviceDescription);
+            Ini.WriteString(IniSection, "LoopControlType", LoopControlType);
         }
 
         #region Communication
@@ -208,8 +209,8 @@ namespace DeviceSupport
             // CalibrationVersion is always written as "0100" here, whatever the settings array
             // holds.
             laser.WriteString(itemWriteCmds[24], "0100");
-            // HardwareVersion is sent as four zero-padded decimal digits, e.g. 106 becomes "0106".
-            laser.WriteString(itemWriteCmds[23], settings[23].ToString("0000"));
+            // HardwareVersion is sent as two-digit major and minor parts, e.g. 0x0106 ("1.6") becomes "0106".
+            laser.WriteString(itemWriteCmds[23], (settings[23] / 256).ToString("00") + (settings[23] % 256).ToString("00"));
             laser.WriteString("C_DC", LoopControlType);
             laser.WriteString(itemWriteCmds[2], settings[2].ToString());
             laser.WriteString(itemWriteCmds[3], settings[3].ToString());
@@ -242,8 +243,8 @@ namespace DeviceSupport
             DateTime now = DateTime.Today;
             // The production date is always set to today, overwriting any value that was read from
             // the device.
-            ProductionDate = now.ToString("dd.MM.yyyy");
-            laser.WriteString("C_PRODUCTION_DATE", Convert.ToDateTime(ProductionDate).ToString("dd.MM.yyyy"));
+            ProductionDate = now.ToString("dd.MM.yyyy", CultureInfo.InvariantCulture);
+            laser.WriteString("C_PRODUCTION_DATE", ProductionDate);
             laser.WriteString("C_DS", SerialNumber);
             laser.WriteString(itemWriteCmds[17], settings[17].ToString());
             // Sent last so that everything written above is stored in one step.

@@ -106,6 +106,7 @@ namespace Waves.Tests
                 settings.SetItem("MaxPower", 50);
                 settings[(int)LaserSettingsItems.SerialNumber] = 7;
                 settings.PartNumber = "L-532";
+                settings.LoopControlType = "APC";
                 settings.SaveToIniFile(new IniFile(file), "Laser");
 
                 LaserSettings loaded = new LaserSettings();
@@ -113,6 +114,7 @@ namespace Waves.Tests
                 Assert.Equal(50, loaded[(int)LaserSettingsItems.MaxPower]);
                 Assert.Equal(0, loaded[(int)LaserSettingsItems.SerialNumber]);
                 Assert.Equal("L-532", loaded.PartNumber);
+                Assert.Equal("APC", loaded.LoopControlType);
             }
             finally
             {
