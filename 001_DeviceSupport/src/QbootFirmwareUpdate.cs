@@ -114,9 +114,8 @@ namespace DeviceSupport
                         throw new InvalidOperationException("Bootloader firmware version not supported.");
                     }
                     uint chipId = BitConverter.ToUInt32(readBuffer, 4);
-                    // Only the LPC1857 ID is accepted, although the message also names the
-                    // LPC1769.
-                    if (chipId != LPC1857)
+                    // Only the LPC1769 and LPC1857 IDs are accepted.
+                    if (chipId != LPC1857 && chipId != LPC1769)
                     {
                         throw new InvalidOperationException("Microcontroller is not a LPC1769 or LPC1857. Probably your device is not a Qseries device.");
                     }
@@ -142,6 +141,10 @@ namespace DeviceSupport
                     }
                 }
                 DoProcessMessages();
+                if (newFirmware.Length > 448000)
+                {
+                    throw new InvalidOperationException("New firmware is too large.");
+                }
                 // Set before erasing, because the device may no longer hold working firmware after
                 // this point.
                 firmwareModified = true;
@@ -168,12 +171,6 @@ namespace DeviceSupport
 
                 int firmwareSize = newFirmware.Length;
                 AddLogNewLine("Size of new firmware: " + firmwareSize.ToString() + " / 0x" + firmwareSize.ToString("X") + " bytes", 7);
-                // The size is checked only after the erase, so a firmware that is too large leaves
-                // the flash erased.
-                if (firmwareSize > 448000)
-                {
-                    throw new InvalidOperationException("New firmware is too large.");
-                }
 
                 int programChunks = 512;
                 AddLogNewLine("Writing chunks of " + programChunks.ToString() + " bytes", 7);
