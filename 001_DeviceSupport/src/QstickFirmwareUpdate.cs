@@ -45,6 +45,9 @@ namespace DeviceSupport
             DoProcessMessages();
 
             bl.Open();
+            bool version1_0 = false;
+            try
+            {
             AddLogNewLine("OK", 6);
             DoProcessMessages();
 
@@ -54,7 +57,7 @@ namespace DeviceSupport
             AddLogNewLine("Bootloader version " + readBuffer[1] + "." + readBuffer[2], 7);
 
             // If it is version 1.0 display message to user
-            bool version1_0 = (readBuffer[1] == 1) && (readBuffer[2] == 0);
+            version1_0 = (readBuffer[1] == 1) && (readBuffer[2] == 0);
             // Only versions 1.0 to 1.2 are accepted; the check runs before the erase, so an
             // unsupported bootloader leaves the flash as it was.
             if ((readBuffer[1] != 1) || (readBuffer[2] > 2))
@@ -125,7 +128,11 @@ namespace DeviceSupport
             }
             AddLog("Restarting new firmware ... ", 95);
             bl.SendCommand(QstickBootloader.Command.JumpToApp, null);
-            bl.Close();
+            }
+            finally
+            {
+                bl.Close();
+            }
             if (version1_0)
             {
                 // Bootloader 1.0 needs the user to power-cycle the device before the new firmware
