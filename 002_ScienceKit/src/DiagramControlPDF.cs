@@ -310,7 +310,7 @@ namespace ScienceKit
                 points[i].X = CoordToScreenX((float)ArrayX[i + StartIndex]);
                 points[i].Y = CoordToScreenY((float)ArrayY[i + StartIndex]);
             }
-            if (style == CurveStyle.Lines || style == CurveStyle.PointsAndLines)
+            if ((style == CurveStyle.Lines || style == CurveStyle.PointsAndLines) && Count > 1)
                 gfx.DrawLines(XP(pen), points);
             if (style == CurveStyle.Points || style == CurveStyle.PointsAndLines)
             {
@@ -342,7 +342,7 @@ namespace ScienceKit
                 points[i].X = CoordToScreenX(ArrayX[i + StartIndex]);
                 points[i].Y = CoordToScreenY(ArrayY[i + StartIndex]);
             }
-            if (style == CurveStyle.Lines || style == CurveStyle.PointsAndLines)
+            if ((style == CurveStyle.Lines || style == CurveStyle.PointsAndLines) && Count > 1)
                 gfx.DrawLines(XP(pen), points);
             if (style == CurveStyle.Points || style == CurveStyle.PointsAndLines)
             {
