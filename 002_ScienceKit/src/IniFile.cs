@@ -56,17 +56,10 @@ namespace ScienceKit
                 }
                 commentindex = line.IndexOf('=');
                 if (commentindex < 0) continue;
-                // With an empty value the key is neither trimmed nor lower-cased, and Add throws
-                // on a duplicate, unlike the branch below.
-                if (commentindex == line.Length - 1)
-                    ini.Add(section + line.Substring(0, commentindex), "");
-                else
-                {
-                    string key = section + line.Substring(0, commentindex).TrimEnd().ToLower();
-                    // When a key repeats, the first occurrence wins.
-                    if (!ini.ContainsKey(key))
-                        ini.Add(key, line.Substring(commentindex + 1).Trim());
-                }
+                string key = section + line.Substring(0, commentindex).TrimEnd().ToLower();
+                // When a key repeats, the first occurrence wins.
+                if (!ini.ContainsKey(key))
+                    ini.Add(key, line.Substring(commentindex + 1).Trim());
             }
 
             // A parent file named relative to this file's folder supplies keys this file lacks,

@@ -137,9 +137,10 @@ namespace Waves.Tests
         public void IniFileWritesThroughKernel32AndReadsBack()
         {
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ini");
-            File.WriteAllText(path, "; settings\r\n[Laser]\r\nPower = 10\r\n\r\n[Other]\r\nA=1\r\n");
+            File.WriteAllText(path, "; settings\r\n[Laser]\r\nPower = 10\r\n\r\n[Other]\r\nA=1\r\nNote =\r\nNote =\r\n");
             IniFile ini = new IniFile(path);
             Assert.Equal(10, ini.ReadInt("laser", "POWER", 0));
+            Assert.Equal("", ini.ReadString("Other", "note", "none"));
             ini.WriteInt("Laser", "power", 20);
             ini.WriteFloat("Laser", "Wavelength", 532.5f);
             ini.WriteString("Device", "Name", "Q1");
@@ -149,7 +150,7 @@ namespace Waves.Tests
             Assert.Equal(532.5f, reread.ReadFloat("Laser", "Wavelength", 0));
             Assert.Equal("Q1", reread.ReadString("Device", "Name", ""));
             Assert.Equal(new[] { "power", "wavelength" }, reread.GetKeysInSection("Laser"));
-            Assert.Equal("; settings\r\n[Laser]\r\npower=20\r\nWavelength=532.5\r\n\r\n[Other]\r\nA=1\r\n[Device]\r\nName=Q1\r\n", File.ReadAllText(path));
+            Assert.Equal("; settings\r\n[Laser]\r\npower=20\r\nWavelength=532.5\r\n\r\n[Other]\r\nA=1\r\nNote =\r\nNote =\r\n[Device]\r\nName=Q1\r\n", File.ReadAllText(path));
             File.Delete(path);
 
             IniFile unwritable = new IniFile(Path.Combine(path, "x.ini"));
