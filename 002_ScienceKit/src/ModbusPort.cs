@@ -24,10 +24,10 @@ namespace ScienceKit
         private const int ModbusMaxWords = 127;
         private object theLock = new object();
         /// <summary>
-        /// One buffer shared by query and reply, sized for 127 data words plus 8 framing bytes; it
+        /// One buffer shared by query and reply, sized for 127 data words plus 9 framing bytes; it
         /// is only touched under theLock.
         /// </summary>
-        byte[] OutInBytes = new byte[2 * ModbusMaxWords + 8];
+        byte[] OutInBytes = new byte[2 * ModbusMaxWords + 9];
 
         /// <summary>
         /// Reads count 16-bit registers starting at memaddr. A count above ModbusMaxWords overruns
@@ -52,6 +52,7 @@ namespace ScienceKit
                 OutInBytes[7] = (byte)(CRC / 256);
 
                 // send query message
+                DiscardInBuffer();
                 Write(OutInBytes, 0, 8);
 
                 // wait reply message header 
@@ -169,6 +170,7 @@ namespace ScienceKit
                 OutInBytes[8 + count * 2] = (byte)(CRC / 256);
 
                 // send query message
+                DiscardInBuffer();
                 Write(OutInBytes, 0, 9 + count * 2);
 
                 // wait reply message header 

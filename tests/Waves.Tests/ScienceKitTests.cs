@@ -248,16 +248,40 @@ namespace Waves.Tests
                 typeof(SerialPort).GetField("is_open", flags).SetValue(port, true);
             }
 
-            public void Send(params byte[] bytes) { write(master, bytes, (IntPtr)bytes.Length); }
+            /// <summary>
+            /// Sends the bytes once the port has written its request, as a device answers; the
+            /// ports drop what came before their request.
+            /// </summary>
+            public void Reply(params byte[] bytes)
+            {
+                responder = new Thread(() =>
+                {
+                    for (int i = 0; i < 40 && request.Length == 0; i++)
+                        request = Read();
+                    write(master, bytes, (IntPtr)bytes.Length);
+                });
+                responder.Start();
+            }
 
-            public void Send(string text) { Send(Encoding.ASCII.GetBytes(text)); }
+            public void Reply(string text) { Reply(Encoding.ASCII.GetBytes(text)); }
+
+            private Thread responder;
+            private byte[] request = new byte[0];
 
             /// <summary>
             /// Returns everything the port has written so far.
             /// </summary>
             public byte[] Received()
             {
-                byte[] buffer = new byte[256];
+                responder?.Join();
+                byte[] written = request;
+                request = new byte[0];
+                return written.Concat(Read()).ToArray();
+            }
+
+            private byte[] Read()
+            {
+                byte[] buffer = new byte[512];
                 Thread.Sleep(50);
                 int n = Math.Max(0, (int)read(master, buffer, (IntPtr)buffer.Length));
                 Array.Resize(ref buffer, n);
@@ -274,15 +298,20 @@ namespace Waves.Tests
             using (ModbusPort port = new ModbusPort())
             {
                 device.Attach(port);
-                device.Send(0x01, 0x03, 0x04, 0x12, 0x34, 0xAB, 0xCD, 0x00, 0x20);
+                device.Reply(0x01, 0x03, 0x04, 0x12, 0x34, 0xAB, 0xCD, 0x00, 0x20);
                 Assert.Equal(new ushort[] { 0x1234, 0xABCD }, port.ModbusReadWords(1, 0x10, 2));
                 Assert.Equal(new byte[] { 0x01, 0x03, 0x00, 0x10, 0x00, 0x02, 0xC5, 0xCE }, device.Received());
 
-                device.Send(0x01, 0x10, 0x00, 0x20, 0x00, 0x02, 0x40, 0x02);
+                device.Reply(0x01, 0x10, 0x00, 0x20, 0x00, 0x02, 0x40, 0x02);
                 port.ModbusWriteFloat(1, 0x20, 1.5f);
                 Assert.Equal(new byte[] { 0x01, 0x10, 0x00, 0x20, 0x00, 0x02, 0x04, 0x3F, 0xC0, 0x00, 0x00, 0xFD, 0x9F }, device.Received());
 
-                device.Send(0x01, 0x83, 0x02, 0xC0, 0xF1);
+                // 127 words, the most a request takes
+                device.Reply(0x01, 0x10, 0x00, 0x20, 0x00, 0x7F, 0x80, 0x23);
+                port.ModbusWriteWords(1, 0x20, new ushort[127], 127);
+                Assert.Equal(9 + 2 * 127, device.Received().Length);
+
+                device.Reply(0x01, 0x83, 0x02, 0xC0, 0xF1);
                 Assert.Equal("Modbus: illegal data address", Assert.Throws<Exception>(() => port.ModbusReadWords(1, 0x10, 2)).Message);
                 device.Received();
                 Assert.Throws<RgbDriverKit.DeviceNotFoundException>(() => port.ModbusReadWords(1, 0x10, 2));
@@ -296,15 +325,15 @@ namespace Waves.Tests
             using (BisynchPort port = new BisynchPort())
             {
                 device.Attach(port);
-                device.Send("\x02PV>1F\x03\x4C");
+                device.Reply("\x02PV>1F\x03\x4C");
                 Assert.Equal(31, port.BisynchReadInteger(7, "PV"));
                 Assert.Equal("\x04" + "0077PV\x05\x06", Encoding.ASCII.GetString(device.Received()));
 
-                device.Send("\x0F");
+                device.Reply("\x0F");
                 Assert.Equal("Bisynch: negative acknowledge", Assert.Throws<Exception>(() => port.BisynchWrite(7, "SP", 12.5f)).Message);
                 Assert.Equal("\x04" + "0077\x02SP12.5\x03\x18", Encoding.ASCII.GetString(device.Received()));
 
-                device.Send("\x02PV1\x03\x00");
+                device.Reply("\x02PV1\x03\x00");
                 Assert.Equal("Bisynch: wrong checksum", Assert.Throws<Exception>(() => port.BisynchReadFloat(7, "PV")).Message);
             }
         }
