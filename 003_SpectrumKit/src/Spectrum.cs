@@ -597,7 +597,7 @@ namespace SpectrumKit
                 case IntensityUnits.Photonssecsrcm2nm:
                     return ScienceKit.NumberConversion.FormatFloatEngUnits((float)value) + "Photons/s/sr/cm²/nm";
                 case IntensityUnits.Wsrnm:
-                    return ScienceKit.NumberConversion.FormatFloatEngUnits((float)value * 1e-6f) + "W/sr/nm";
+                    return ScienceKit.NumberConversion.FormatFloatEngUnits((float)value) + "W/sr/nm";
                 case IntensityUnits.Photonssecsrnm:
                     return ScienceKit.NumberConversion.FormatFloatEngUnits((float)value) + "Photons/s/sr/nm";
                 case IntensityUnits.TransmittancePercentage:
@@ -630,7 +630,7 @@ namespace SpectrumKit
                 case IntensityUnits.Photonssecsrcm2nm:
                     return ScienceKit.NumberConversion.FormatFloatEngUnits((float)value) + "Photons/s/sr/cm²";
                 case IntensityUnits.Wsrnm:
-                    return ScienceKit.NumberConversion.FormatFloatEngUnits((float)value * 1e-6f) + "W/sr";
+                    return ScienceKit.NumberConversion.FormatFloatEngUnits((float)value) + "W/sr";
                 case IntensityUnits.Photonssecsrnm:
                     return ScienceKit.NumberConversion.FormatFloatEngUnits((float)value) + "Photons/s/sr";
                 default:
