@@ -32,7 +32,7 @@ namespace Waves
 
         /// <summary>
         /// All multi-byte fields arrive big-endian and are marshalled unchanged. Each must pass
-        /// through swap16, swap32 or swapsingle before use. Marshal.SizeOf of this struct is the
+        /// through swap16, swap32, swapsingle or swapdouble before use. Marshal.SizeOf of this struct is the
         /// read length, so any size change breaks get_device_configuration.
         /// </summary>
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
@@ -687,7 +687,7 @@ namespace Waves
                 float poweredFactor = 1;
                 for (int i = 0; i < numNonlinearityCoefficients; i++)
                 {
-                    nonlinearityCoefficients[i] = swapsingle((float)devcon.DET_NLCorrect[i]) * poweredFactor;
+                    nonlinearityCoefficients[i] = (float)swapdouble(devcon.DET_NLCorrect[i]) * poweredFactor;
                     poweredFactor *= factor;
                 }
             }
@@ -1032,6 +1032,14 @@ namespace Waves
             // Reverses all four bytes, the float equivalent of swap32.
             Array.Reverse(a);
             return BitConverter.ToSingle(a, 0);
+        }
+
+        private double swapdouble(double d)
+        {
+            // Reverses all eight bytes.
+            byte[] a = BitConverter.GetBytes(d);
+            Array.Reverse(a);
+            return BitConverter.ToDouble(a, 0);
         }
 
         private string CstrToString(byte[] data)
