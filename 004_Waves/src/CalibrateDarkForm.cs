@@ -488,7 +488,10 @@ namespace Waves
             if(!TakeButton.Enabled)
             {
                 if(e.CloseReason == CloseReason.UserClosing)
+                {
                     e.Cancel = true;
+                    return;
+                }
                 else
                     StopButtonPressed = true;
             }
