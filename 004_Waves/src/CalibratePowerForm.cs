@@ -127,6 +127,13 @@ namespace Waves
 						integral = (float)data.SelectionIntegral;
 					else
 						integral = (float)data.Integral;
+					if (!(integral > 0))
+					{
+						Cursor.Current = Cursors.Default;
+						MessageBox.Show("Measured power must be positive.", "Can't calibrate power", MessageBoxButtons.OK, MessageBoxIcon.Error);
+						e.Cancel = true;
+						return;
+					}
 					// Measured 50 nW with 100 nW entered gives factor 2, and every sensitivity
 					// entry is halved.
 					float factor = NewValueTextBox.Value / integral;
