@@ -835,6 +835,11 @@ namespace Waves
                                         break;
                                 }
 
+                                c3 = cf.Coeff(3);
+                                c2 = cf.Coeff(2);
+                                c1 = cf.Coeff(1);
+                                c0 = cf.Coeff(0);
+
                                 // Make a quality test for this fit. It's good if the error is low and
                                 // there are few unassigned or doubly assigned peaks.
 
