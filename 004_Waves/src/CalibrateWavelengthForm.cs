@@ -114,6 +114,9 @@ namespace Waves {
       if (data == null)
         return;
       usePeakIndex = new bool[data.PeakCount];
+      // The previous fit refers to the old peak list.
+      indexBest = null;
+      bestFit = null;
       for (int i = 0; i < usePeakIndex.Length; i++) {
         usePeakIndex[i] = true;
       }
@@ -425,7 +428,7 @@ namespace Waves {
     private void UpdateDeviationsDiagram() {
       if (data == null)
         return;
-      if (refLines == null)
+      if (refLines == null || indexBest == null || bestFit == null)
         return;
       deviationsDiagram.MinX = (float) refLines[0] - 50f;
       deviationsDiagram.MaxX = (float) refLines[refLines.Length - 1] + 50f;
@@ -603,7 +606,7 @@ namespace Waves {
       if (Control.ModifierKeys == Keys.Shift) {
         if (data == null)
           return;
-        if (refLines == null)
+        if (refLines == null || indexBest == null || bestFit == null)
           return;
         int x = e.X;
         int y = e.Y;
@@ -638,7 +641,7 @@ namespace Waves {
       if (Control.ModifierKeys == Keys.Shift) {
         if (data == null)
           return;
-        if (refLines == null)
+        if (refLines == null || indexBest == null || bestFit == null)
           return;
         int x = e.X;
         int y = e.Y;
