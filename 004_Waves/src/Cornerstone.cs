@@ -455,6 +455,8 @@ namespace Waves
             // call at exit the Finalize() of SerialStream, causing trouble. In .NET 1.0 SerialPort.Close()
             // will not call GC.ReregisterForFinalize()
             GC.SuppressFinalize(port.BaseStream);
+            try
+            {
             Thread.Sleep(50);
 			// Short timeouts make probing a port without the instrument fail fast. Open raises
 			// them to 8 s.
@@ -466,6 +468,12 @@ namespace Waves
             // the echo and confirm lines.
             CornerstoneHandshakeMode = true;
             GetErrorCode(); // Flush initial error
+            }
+            catch
+            {
+                ClosePort();
+                throw;
+            }
 		}
 
 		/// <summary>
