@@ -506,7 +506,7 @@ namespace Waves
 						if (index2 == 1)
 						{
 							dataSet.Items[i].CalcSelectionValues(dataSet.SelectionStart, dataSet.SelectionEnd);
-							ret[i] = dataSet.Items[i].StandardDeviation;
+							ret[i] = dataSet.Items[i].SelectionStandardDeviation;
 							dataLabel[axis] = "Standard deviation in selection";
 						}
 						else
