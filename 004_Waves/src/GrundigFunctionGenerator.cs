@@ -266,7 +266,7 @@ namespace Waves
             int p = Response.IndexOf(' ');
             if (p >= 0 && p < Response.Length - 1)
                 Response = Response.Substring(p + 1);
-            return float.Parse(Response);
+            return float.Parse(Response, System.Globalization.CultureInfo.InvariantCulture);
         }
         private int ReadInteger(string command)
         {
@@ -282,7 +282,7 @@ namespace Waves
         }
         private void WriteFloat(string command, float val)
         {
-            this.WriteString(command + ' ' + val.ToString());
+            this.WriteString(command + ' ' + val.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
         private void CheckErrorStatus()
         {
