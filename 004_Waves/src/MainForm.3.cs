@@ -174,11 +174,10 @@ namespace Waves
                         {
                             for (int j = 0; j < numpix; j++)
                             {
-                                // The first pixel within one pixel width of the line gets the
-                                // intensity. The factor 1.0001 keeps a line lying exactly one
-                                // width away from being missed through rounding. Lines that fall
-                                // into the same pixel add up.
-                                if (Math.Abs(wl - dataSet.Lambdas.Lambda[j]) < dataSet.Lambdas.PixelWidth[j] * 1.0001)
+                                // The nearest pixel gets the intensity: the first one that lies
+                                // closer to the line than the next pixel. Lines that fall into the
+                                // same pixel add up.
+                                if (j == numpix - 1 || wl - dataSet.Lambdas.Lambda[j] <= dataSet.Lambdas.Lambda[j + 1] - wl)
                                 {
                                     calibrationlines.Value[j] += (double)intens;
                                     break;
