@@ -778,14 +778,12 @@ private void toggleAllPinsMainMenu_Click(object sender, EventArgs e)
                     count++;
                     exposureTime += dataSet.Items[i].ExposureTime;
                     averaging += dataSet.Items[i].Averaging;
-                    // Once a temperature of 274 or below is seen, the total becomes -300 and no
-                    // later values are added. For example, with 3 spectra the result is -300 / 3 =
-                    // -100.
-                    if (temperature > -274)
-                        if (dataSet.Items[i].Temperature > 274)
-                            temperature += dataSet.Items[i].Temperature;
-                        else
-                            temperature = -300;
+                    // Once a temperature of -274 or below (unknown) is seen, the total becomes NaN
+                    // and the average gets the unknown temperature -300.
+                    if (dataSet.Items[i].Temperature > -274)
+                        temperature += dataSet.Items[i].Temperature;
+                    else
+                        temperature = float.NaN;
                     // The load level is the maximum over the included spectra, not their mean.
                     if (dataSet.Items[i].CCDLoadLevel > ccdLoadLevel)
                         ccdLoadLevel = dataSet.Items[i].CCDLoadLevel;
@@ -816,7 +814,7 @@ private void toggleAllPinsMainMenu_Click(object sender, EventArgs e)
             newSpectr.ExposureTime = exposureTime / count;
             // Integer division: averaging counts 10, 10 and 11 give 31 / 3 = 10.
             newSpectr.Averaging = averaging / count;
-            newSpectr.Temperature = temperature / count;
+            newSpectr.Temperature = float.IsNaN(temperature) ? -300f : temperature / count;
             newSpectr.CCDLoadLevel = ccdLoadLevel;
             newSpectr.IntensityUnit = unit;
             newSpectr.DiagrColor = System.Drawing.Color.Black;

@@ -115,14 +115,21 @@ namespace Waves.Tests
             ClickOk<ArithmeticsForm>(form, "arithmeticsMainMenu");
             Assert.Equal(3, data.Count);
             Assert.All(data.LastItem.Value, v => Assert.Equal(0, v));
-            // [50] average of all
+            // [50] average of all; one unknown temperature (-300) makes the average's unknown
+            data.Items[0].Temperature = data.Items[1].Temperature = 25;
+            data.Items[2].Temperature = -300;
             Click(form, "AddAverageAllMainMenu");
             Assert.Equal(4, data.Count);
             Assert.Equal(a.Value[100] * 2 / 3, data.LastItem.Value[100], 6);
-            // average of checked spectra, none checked: refused
+            Assert.Equal(-300, data.LastItem.Temperature);
+            // average of checked spectra: the two at 25 °C
+            for (int i = 0; i < data.Count; i++) data.SetChecked(i, i < 2);
+            Click(form, "AddAverageVisibleMainMenu");
+            Assert.Equal(25, data.LastItem.Temperature);
+            // none checked: refused
             for (int i = 0; i < data.Count; i++) data.SetChecked(i, false);
             Assert.Equal("Cannot add average spectrum", ClickMessage(form, "AddAverageVisibleMainMenu"));
-            Assert.Equal(4, data.Count);
+            Assert.Equal(5, data.Count);
             Close(form);
         }
 
