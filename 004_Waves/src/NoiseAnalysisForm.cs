@@ -1169,6 +1169,8 @@ namespace Waves
                     }
                     else
                     {
+                        Spectr.ExposureTime = ExpTimeTextBox.Value;
+                        Meas.ExpTime = Spectr.ExposureTime;
                         for (int i = 0; i < PixelCount; i++)
                         {
                             Meas.RefSpectrum[i] = (float)lightsource.InterpolateRefSpectrumValue(dataSet.Lambdas.Lambda[i])
