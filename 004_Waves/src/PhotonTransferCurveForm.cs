@@ -316,7 +316,8 @@ namespace Waves
           // summed ratio, times the current exposure (the last step, numSteps × step), is the
           // normalization factor.
           float [] arr1 = takeSpectrum();
-          (spectr as CalibratedSpectrometer).ProcessingSteps |= SpectrometerProcessing.ApplySpectralCalibration;
+          if (spectr is CalibratedSpectrometer)
+            (spectr as CalibratedSpectrometer).ProcessingSteps |= SpectrometerProcessing.ApplySpectralCalibration;
           float [] arr2 = takeSpectrum();
           float sum1 = 0;
           float sum2 = 0;
