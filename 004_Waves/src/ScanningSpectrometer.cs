@@ -245,10 +245,9 @@ namespace Waves
                 if (status == RgbDriverKit.SpectrometerStatus.noConnection)
                     throw new InvalidOperationException("Exposure thread is already closed.");
                 statusChangeRequest = Value;
-                // Only the idle state blocks on idleWaiter. In scanning or failed state the loop
-                // wakes every millisecond and picks up the request by itself.
-                if (status == RgbDriverKit.SpectrometerStatus.initialized)
-                    idleWaiter.Set(); // Cancel idle time.
+                // Only the idle state blocks on idleWaiter. The event is set in every state, since
+                // the thread may switch to idle at any moment; an extra set only costs one loop pass.
+                idleWaiter.Set(); // Cancel idle time.
                 // Shutdown waits for the thread to exit with Join, because the loop returns
                 // without setting changeStatusWaiter. Other requests wait at most 500 ms and
                 // return even if the thread has not acknowledged them.
@@ -312,11 +311,13 @@ namespace Waves
             }
             // Exception handling.
             catch (Exception ex) {
-                // The loop survives the exception, and status becomes failed. A pending request is
-                // acknowledged here so that SetStatus does not wait for the full timeout.
+                // The loop survives the exception, and status becomes failed. A pending request
+                // other than shutdown is acknowledged here so that SetStatus does not wait for the
+                // full timeout. A shutdown request stays pending and is handled on the next pass.
                 exposureThreadErrorMessage = ex.Message;
                 status = RgbDriverKit.SpectrometerStatus.failed;
-                if (statusChangeRequest != RgbDriverKit.SpectrometerStatus.notInitialized) {
+                if (statusChangeRequest != RgbDriverKit.SpectrometerStatus.notInitialized
+                    && statusChangeRequest != RgbDriverKit.SpectrometerStatus.noConnection) {
                     statusChangeRequest = RgbDriverKit.SpectrometerStatus.notInitialized;
                     changeStatusWaiter.Set();
                 }
