@@ -307,7 +307,14 @@ namespace Waves
                 return false;
             }
             // The device counts as present only while its exact path is still listed.
-            string[] usbDevicePaths = WinUsbInterface.GetUsbDevicePaths(null, interfaceClassGuid);
+            List<string> usbDevicePaths = new List<string>();
+            if (usb is HidInterface) {
+                foreach (string id in HidVendorProductIDs) {
+                    usbDevicePaths.AddRange(HidInterface.GetUsbDevicePaths(id));
+                }
+            } else {
+                usbDevicePaths.AddRange(WinUsbInterface.GetUsbDevicePaths(null, interfaceClassGuid));
+            }
             foreach (string i in usbDevicePaths) {
                 if (i == devicePath) {
                     return false;
