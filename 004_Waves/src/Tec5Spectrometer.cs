@@ -611,15 +611,26 @@ namespace Waves
             // previous driver session or library handle.
             Close();
             LoadLib();
-            SDACQMP_ErrorMessages(0);
-            res = SDACQMP_InitLibrary(0, DEFAULT_INTERFACECARD, 0);
-            CheckRetCode();
-            res = SDACQMP_OpenOperationElectronicsDeviceEx(0, DEFAULT_INTERFACECARD, interfaceID, 0, 0);
-            CheckRetCode();
-            res = SDACQMP_InitializeOperationElectronics(0, interfaceID);
-            CheckRetCode();
-            res = SDACQMP_AllocRawData(ref channelID);
-            CheckRetCode();
+            try
+            {
+                SDACQMP_ErrorMessages(0);
+                res = SDACQMP_InitLibrary(0, DEFAULT_INTERFACECARD, 0);
+                CheckRetCode();
+                res = SDACQMP_OpenOperationElectronicsDeviceEx(0, DEFAULT_INTERFACECARD, interfaceID, 0, 0);
+                CheckRetCode();
+                res = SDACQMP_InitializeOperationElectronics(0, interfaceID);
+                CheckRetCode();
+                res = SDACQMP_AllocRawData(ref channelID);
+                CheckRetCode();
+            }
+            catch
+            {
+                SDACQMP_DeInitializeOperationElectronics(interfaceID);
+                SDACQMP_CloseOperationElectronics(interfaceID);
+                SDACQMP_UnInitLibrary(0);
+                FreeLib();
+                throw;
+            }
             // isOpen is set before the remaining setup so that the catch block's Close frees the
             // raw data, the electronics and the library if a later step fails.
             isOpen = true;
