@@ -174,7 +174,7 @@ namespace Waves
 						| System.Windows.Forms.AnchorStyles.Right)));
 			this.trackBar1.AutoSize = false;
 			this.trackBar1.Location = new System.Drawing.Point(182, 0);
-			this.trackBar1.Maximum = 0;
+			this.trackBar1.Maximum = 1000;
 			this.trackBar1.Name = "trackBar1";
 			this.trackBar1.Size = new System.Drawing.Size(233, 20);
 			this.trackBar1.TabIndex = 2;
