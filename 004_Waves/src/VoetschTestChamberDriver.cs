@@ -189,7 +189,7 @@ namespace Waves
                 this.port.Write(a, 0, 7);
                 System.Threading.Thread.Sleep(WaitAfterCommand);
 
-                this.targetTemp = value;
+                this.targetTemp = ((a[0] + a[1] * 256) - 999) / 10.0f;
             }
         }
 
@@ -325,6 +325,7 @@ namespace Waves
             this.port.DataBits  = 8;
             this.port.StopBits  = StopBits.One;
             this.port.Handshake = Handshake.None;
+            this.port.Encoding  = System.Text.Encoding.GetEncoding(28591);
             this.port.Open();
                               
             // The stream's finalizer stays off while the port is open. ClosePort turns it back on,
