@@ -57,6 +57,7 @@ namespace ScienceKit
                 var writeBuffer = EOT + "" + DAT[0] + DAT[0] + DAT[1] + DAT[1] + command + ENQ;
 
                 // Phase1: clear all other devices from the bus and send message
+                DiscardInBuffer();
                 Write(writeBuffer);
 
                 // Read STX
@@ -131,6 +132,7 @@ namespace ScienceKit
                     + txString + BlockCheckCharacter(txString);
 
                 // Probe: clear all other devices from bus and send message
+                DiscardInBuffer();
                 Write(completeString);
 
                 // Did the device accept our command?
