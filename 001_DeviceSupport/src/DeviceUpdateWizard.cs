@@ -768,12 +768,12 @@ namespace DeviceSupport
             string[] drivelist = Environment.GetLogicalDrives();
             string vendorID;
             string productID;
-            string revision;
+            string serialNo;
             foreach (string drive in drivelist)
             {
                 // Drive strings have the form "E:\", so the first character is the drive letter.
                 char c = drive[0];
-                DriveTools.GetScsiDeviceIDs(c, out vendorID, out productID, out revision);
+                DriveTools.GetScsiDeviceIDs(c, out vendorID, out productID, out serialNo);
                 foreach (string qid in QstickMemoryDriveScsiIDs)
                 {
                     if (productID.TrimEnd() == qid)

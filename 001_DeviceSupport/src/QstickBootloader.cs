@@ -159,8 +159,8 @@ namespace DeviceSupport
 			byte[] txframe = new byte[1000];
 			byte[] buffer;
 			int i, length;
-			uint startaddr, endaddr;
-			ushort maxaddr;
+			uint startaddr, progLen;
+			ushort hexCrc;
 			ushort crc;
 
 			// copy command code into transmit buffer
@@ -178,19 +178,19 @@ namespace DeviceSupport
 					break;
 				case Command.ReadCRC:
 					// ReadCRC needs HexFile to be set, since the address range is taken from it.
-					// The addresses are sent little-endian: 32-bit start and end, then a 16-bit
-					// value.
-					HexFile.VerifyFlash(out startaddr, out endaddr, out maxaddr);
+					// Sent little-endian: the 32-bit start address and length, then the 16-bit
+					// CRC of the image.
+					HexFile.VerifyFlash(out startaddr, out progLen, out hexCrc);
 					txframe[i++] = (byte)(startaddr);
 					txframe[i++] = (byte)(startaddr >> 8);
 					txframe[i++] = (byte)(startaddr >> 16);
 					txframe[i++] = (byte)(startaddr >> 24);
-					txframe[i++] = (byte)(endaddr);
-					txframe[i++] = (byte)(endaddr >> 8);
-					txframe[i++] = (byte)(endaddr >> 16);
-					txframe[i++] = (byte)(endaddr >> 24);
-					txframe[i++] = (byte)(maxaddr);
-					txframe[i++] = (byte)(maxaddr >> 8);
+					txframe[i++] = (byte)(progLen);
+					txframe[i++] = (byte)(progLen >> 8);
+					txframe[i++] = (byte)(progLen >> 16);
+					txframe[i++] = (byte)(progLen >> 24);
+					txframe[i++] = (byte)(hexCrc);
+					txframe[i++] = (byte)(hexCrc >> 8);
 					break;
 			}
 

@@ -465,9 +465,9 @@ namespace SpectrumKit
 				case Illuminant.D55:
 				case Illuminant.D65:
 				case Illuminant.D75:
-					double[] s0 = GetIIlluminantDCoeff(0, lambda);
-					double[] s1 = GetIIlluminantDCoeff(1, lambda);
-					double[] s2 = GetIIlluminantDCoeff(2, lambda);
+					double[] s0 = GetIlluminantDCoeff(0, lambda);
+					double[] s1 = GetIlluminantDCoeff(1, lambda);
+					double[] s2 = GetIlluminantDCoeff(2, lambda);
 					double[] nominal = { 5000, 5500, 6500, 7500 };
 					return GetIlluminantD(nominal[illuminant - Illuminant.D50], s0, s1, s2);
 				case Illuminant.E:
@@ -484,7 +484,7 @@ namespace SpectrumKit
 		/// <summary>
 		/// Returns the daylight basis function S0 (n = 0), S1 (1) or S2 (2).
 		/// </summary>
-		public static double[] GetIIlluminantDCoeff(int n, double[] lambda)
+		public static double[] GetIlluminantDCoeff(int n, double[] lambda)
 		{
 			return Interpolate(DaylightS[n], 300, 10, lambda);
 		}

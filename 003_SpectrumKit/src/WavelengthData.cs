@@ -174,9 +174,9 @@ namespace SpectrumKit
 			RefWhiteYr = 1.0;
 			RefWhiteZr = (1.0 - RefWhiteChromaX - RefWhiteChromaY) / RefWhiteChromaY;
 
-			IllumD_S0 = ColorimetryTables.GetIIlluminantDCoeff(0, Lambda);
-			IllumD_S1 = ColorimetryTables.GetIIlluminantDCoeff(1, Lambda);
-			IllumD_S2 = ColorimetryTables.GetIIlluminantDCoeff(2, Lambda);
+			IllumD_S0 = ColorimetryTables.GetIlluminantDCoeff(0, Lambda);
+			IllumD_S1 = ColorimetryTables.GetIlluminantDCoeff(1, Lambda);
+			IllumD_S2 = ColorimetryTables.GetIlluminantDCoeff(2, Lambda);
 
 			for (int i4 = 0; i4 < 14; i4++)
 				CriTcs[i4] = ColorimetryTables.GetCriTestColorSample(i4, Lambda);

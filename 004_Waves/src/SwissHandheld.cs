@@ -553,8 +553,8 @@ namespace Waves
                 string[] Drives = Environment.GetLogicalDrives();
                 foreach (string root in Drives) {
                     char driveLetter = root[0];
-                    string venID, proID, revID;
-                    DeviceSupport.DriveTools.GetScsiDeviceIDs(driveLetter, out venID, out proID, out revID);
+                    string venID, proID, serialNo;
+                    DeviceSupport.DriveTools.GetScsiDeviceIDs(driveLetter, out venID, out proID, out serialNo);
                     if (venID == "Microchp" && proID.TrimEnd() == "Mass Storage") {
                         string[] files = Directory.GetFiles(driveLetter + ":\\", "*.ini");
                         if (files.Length == 1) {
