@@ -87,7 +87,7 @@ namespace DeviceSupport
             // Filled with 0xFF, the erased-flash value, so gaps between records count as blank
             // flash in the CRC.
             byte[] binBuffer = new byte[0x500000];  // 5MB
-            for (int i = (int)(binBuffer.Length - 1); i >= 0; i--)
+            for (int i = binBuffer.Length - 1; i >= 0; i--)
             {
                 binBuffer[i] = 0xff;
             }

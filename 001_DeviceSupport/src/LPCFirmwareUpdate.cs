@@ -115,11 +115,11 @@ namespace DeviceSupport
 			{
 				// Progress runs from 7 to 93 percent across the blocks. For example, addr 5120 of
 				// 10240 gives 7 + 43 = 50.
-				AddLog(".", 7 + (int)(addr * 86 / programlength));
+				AddLog(".", 7 + addr * 86 / programlength);
 				for (i = 0; i < chunkSize; i++)
 				{
 					if ((addr + i) < programlength)
-						chunk[i] = (byte)newFirmware[addr + i];
+						chunk[i] = newFirmware[addr + i];
 					else
 						chunk[i] = 0;
 				}
@@ -145,7 +145,7 @@ namespace DeviceSupport
 				// This also covers images shorter than one block: the rest of the block is padded
 				// with zeros.
 				if (i < programlength)
-					chunk[i] = (byte)newFirmware[i];
+					chunk[i] = newFirmware[i];
 				else
 					chunk[i] = 0;
 			}

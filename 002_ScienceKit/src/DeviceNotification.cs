@@ -100,7 +100,7 @@ namespace ScienceKit {
                 // Class GUID and name sit at these offsets only for interface broadcasts, so other
                 // device types are not read further.
                 if (devBroadcastDeviceInterface.dbcc_devicetype == DBT_DEVTYP_DEVICEINTERFACE) {
-                    return new Guid(devBroadcastDeviceInterface.dbcc_classguid.ToString());
+                    return devBroadcastDeviceInterface.dbcc_classguid;
                 }
             }
             // Guid.Empty when the event carries no interface data.
@@ -113,7 +113,7 @@ namespace ScienceKit {
                 DEV_BROADCAST_DEVICEINTERFACE devBroadcastDeviceInterface = (DEV_BROADCAST_DEVICEINTERFACE)
                     Marshal.PtrToStructure(m.LParam, typeof(DEV_BROADCAST_DEVICEINTERFACE));
                 if (devBroadcastDeviceInterface.dbcc_devicetype == DBT_DEVTYP_DEVICEINTERFACE) {
-                    return devBroadcastDeviceInterface.dbcc_name.ToString();
+                    return devBroadcastDeviceInterface.dbcc_name;
                 }
             }
             return null;  // can't find the event's path
@@ -145,8 +145,8 @@ namespace ScienceKit {
                     case DBT_DEVTYP_PORT: t += " DEVTYP_PORT"; break;
                     case DBT_DEVTYP_NET: t += " DEVTYP_NET"; break;
                     case DBT_DEVTYP_DEVICEINTERFACE: t += " DEVTYP_DEVICEINTERFACE InterfaceClass=" +
-                        devBroadcastDeviceInterface.dbcc_classguid.ToString() + " Name=" + 
-                        devBroadcastDeviceInterface.dbcc_name.ToString(); break;
+                        devBroadcastDeviceInterface.dbcc_classguid + " Name=" + 
+                        devBroadcastDeviceInterface.dbcc_name; break;
                     case DBT_DEVTYP_HANDLE: t += " DEVTYP_HANDLE"; break;
                     default: t += " Unknown DEVTYP " + devBroadcastDeviceInterface.dbcc_devicetype; break;
                 }
