@@ -101,21 +101,21 @@ namespace Waves.Tests
             MainForm form = Start();
             SpectraSet data = Data(form);
             Spectrum a = Shoot(form);
-            // [43] needs two spectra: with one the menu item is off and the handler opens nothing
+            // needs two spectra: with one the menu item is off and the handler opens nothing
             Assert.False(Field<ToolStripItem>(form, "arithmeticsMainMenu").Enabled);
             Assert.Empty(WithDialogs(f => false, () => Call(form, "arithmeticsMainMenu_Click", form, EventArgs.Empty)));
             Assert.Equal(1, data.Count);
-            // [50] duplicate
+            // duplicate
             data.SelectedIndex = 0;
             Click(form, "duplicateMainMenu");
             Assert.Equal(2, data.Count);
             Assert.Equal("Copy of " + a.Name, data.LastItem.Name);
-            // [43] selected minus the one before it
+            // selected minus the one before it
             data.SelectedIndex = 1;
             ClickOk<ArithmeticsForm>(form, "arithmeticsMainMenu");
             Assert.Equal(3, data.Count);
             Assert.All(data.LastItem.Value, v => Assert.Equal(0, v));
-            // [50] average of all; one unknown temperature (-300) makes the average's unknown
+            // average of all; one unknown temperature (-300) makes the average's unknown
             data.Items[0].Temperature = data.Items[1].Temperature = 25;
             data.Items[2].Temperature = -300;
             Click(form, "AddAverageAllMainMenu");
@@ -141,7 +141,7 @@ namespace Waves.Tests
             Shoot(form);
             Shoot(form);
             data.SelectedIndex = 0;
-            // [45] dialog for the selected spectrum, then all by value: maximum to 50
+            // dialog for the selected spectrum, then all by value: maximum to 50
             ClickOk<NormalizeForm>(form, "normalizeMainMenu", f => Field<FloatTextBox>(f, "newValueTextBox").Text = "50");
             Assert.Equal(50, data.Items[0].ValueMax, 4);
             Assert.NotEqual(50, data.Items[1].ValueMax, 4);
@@ -158,7 +158,7 @@ namespace Waves.Tests
             Click(form, "normalizeAllAverageSelectionMainMenu");
             data.Items[1].CalcSelectionValues(data.SelectionStart, data.SelectionEnd);
             Assert.Equal(100, data.Items[1].SelectionAverage, 6);
-            // [44] by selection: the selection then averages 0
+            // by selection: the selection then averages 0
             Click(form, "AdjustOffsetSelectionMainMenu");
             data.Items[1].CalcSelectionValues(data.SelectionStart, data.SelectionEnd);
             Assert.Equal(0, data.Items[1].SelectionAverage, 6);
@@ -179,17 +179,17 @@ namespace Waves.Tests
             SpectraSet data = Data(form);
             Spectrum sp = Shoot(form);
             data.SelectedIndex = 0;
-            // [46] moving average lowers the sharp lines
+            // moving average lowers the sharp lines
             double max = sp.ValueMax;
             ClickOk<SpectralAvgForm>(form, "applySmoothingMainMenu", f => Field<NumericUpDown>(f, "pointsNumericUpDown").Value = 9);
             Assert.True(sp.ValueMax < max);
-            // [47] differentiate; Cancel restores, OK keeps
+            // differentiate; Cancel restores, OK keeps
             double[] before = (double[])sp.Value.Clone();
             WithDialogs(f => { f.DialogResult = DialogResult.Cancel; return true; }, () => Click(form, "differentiateMainMenu"));
             Assert.Equal(before, sp.Value);
             WithDialogs(f => { f.DialogResult = DialogResult.OK; return true; }, () => Click(form, "differentiateMainMenu"));
             Assert.Equal(before[11] - before[10], sp.Value[10], 6);
-            // [48] baseline, normal and strong, pull the spectrum to a zero floor
+            // baseline, normal and strong, pull the spectrum to a zero floor
             sp.Value = (double[])before.Clone();
             for (int i = 0; i < sp.Length; i++) sp.Value[i] += 1000 + i;
             Click(form, "NormalBaselineMainMenu");
@@ -207,7 +207,7 @@ namespace Waves.Tests
             SpectraSet data = Data(form);
             Shoot(form);
             double first = data.Lambdas.Lambda[0];
-            // [49] shift by 1 nm together with the device's calibration, and back
+            // shift by 1 nm together with the device's calibration, and back
             Spectrometer spectr = Field<Spectrometer>(form, "Spectr");
             double c0 = spectr.WavelengthCoefficients[0];
             foreach (string shift in new[] { "1", "-1" })
@@ -245,7 +245,7 @@ namespace Waves.Tests
         {
             MainForm form = Start(false);
             SpectraSet data = Data(form);
-            // [51] colour matching functions, V(lambda) and the reference white on the generic scale
+            // colour matching functions, V(lambda) and the reference white on the generic scale
             Click(form, "AddColorimetrySpectrMainMenu");
             Assert.Equal(5, data.Count);
             Assert.StartsWith("Color function x_bar", data.Items[0].Name);
@@ -279,7 +279,7 @@ namespace Waves.Tests
             SpectraSet data = Data(form);
             Shoot(form);
             data.SelectedIndex = 0;
-            // [52] peak finder sliders change the settings and the peaks found
+            // peak finder sliders change the settings and the peaks found
             Click(form, "peakFinderParametersMainMenu");
             PeakSliderForm sliders = Field<PeakSliderForm>(form, "peakSliders");
             Assert.True(sliders.Visible);
@@ -289,7 +289,7 @@ namespace Waves.Tests
             Assert.Equal(0.1f, Properties.Settings.Default.PeakRelThreshold, 3);
             Assert.True(data.Items[0].PeakCount < peaks);
             Field<ValueSlider>(sliders, "relThresholdSlider").Value = rel * 100;
-            // [53] FWHM, peak height, peak shape; [54] histogram; [55] colorimetry; [57] loupe
+            // FWHM, peak height, peak shape; histogram; colorimetry; loupe
             foreach (string item in new[] { "showFWHMMainMenu", "showPeakHeightAdjustmentToolMainMenu", "peakShapeDiagramMainMenu", "showHistogramMainMenu", "showColorimetryDetailsMainMenu", "showLoupeToolStripMenuItem" })
                 Click(form, item);
             Application.DoEvents();
@@ -313,7 +313,7 @@ namespace Waves.Tests
             data.Items[1].Multiply(2);
             data.Items[2].Multiply(3);
             data.DoDataChanged(-1, true, false, false, true);
-            // [56] maximum against number in list, with a linear fit: slope = the first maximum
+            // maximum against number in list, with a linear fit: slope = the first maximum
             Click(form, "showHistoryMainMenu");
             DisplayHistory history = Field<DisplayHistory>(form, "displayHistory");
             Assert.True(history.Visible);
@@ -341,7 +341,7 @@ namespace Waves.Tests
             File.WriteAllText(lines, "486,1\tH-beta\n656.3\tH-alpha\nnot a line\n");
             int unit = Properties.Settings.Default.TimeUnitFactor;
             MainForm form = Start(false);
-            // [58] options OK applies the settings; [59] marker lines come from SpectrLinesFile
+            // options OK applies the settings; marker lines come from SpectrLinesFile
             ClickOk<OptionsForm>(form, "optionsToolStripMenuItem", f =>
             {
                 Field<TextBox>(f, "linesFileTextBox").Text = lines;
