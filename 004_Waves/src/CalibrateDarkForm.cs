@@ -413,17 +413,14 @@ namespace Waves
         // Berechnet die Standardabweichung
         private float StandardDeviation(float[] Values)
         {
+            double squareSum = 0;
             double sum = 0;
-            double sum2 = 0;
             for(int i=0; i<Values.Length; i++)
             {
-                // The names are crossed: sum2 collects the plain sum and sum the squares. They are
-                // passed to StdDev in the right order, so swapping them here would break the
-                // result.
-                sum2 += Values[i];
-                sum += Values[i]*Values[i];
+                sum += Values[i];
+                squareSum += Values[i]*Values[i];
             }
-            return (float)StdDev(sum, sum2, Values.Length);
+            return (float)StdDev(squareSum, sum, Values.Length);
         }
         // Berechnet die Standardabweichung
         private double StdDev(double SquareSum, double Sum, int n)

@@ -610,11 +610,11 @@ namespace Waves
             public override void Go()
             {
                 Cancel = false;
-                int nPixels = refLines.Length;   // Number of reference lines.
+                int numRefLines = refLines.Length;   // Number of reference lines.
                 if (data.PeakCount < 5)
                     throw new Exception("Not enough peaks in spectrum.");
-                if (nPixels < 5)
-                    throw new Exception("Only " + nPixels + " reference spectrum lines in considered wavelength range.");
+                if (numRefLines < 5)
+                    throw new Exception("Only " + numRefLines + " reference spectrum lines in considered wavelength range.");
 
                 bestFit = new PeakAssignment();
 
@@ -649,12 +649,12 @@ namespace Waves
                 double similarityDistance;
                 // Measured in pixels, the same unit as peakPosIndex. Example: 1024 pixels with
                 // divider 8 gives 128 pixels.
-                double minDist_nm = data.Length / minDistanceDivider;
+                double minDistPixels = data.Length / minDistanceDivider;
                 double tempDouble; int j = nonSimilarCount;
                 while (j < 4)
                 {
                     // For seed slot j, take the next peak in height order that is at least
-                    // minDist_nm from every seed already chosen. The bound leaves enough peaks for
+                    // minDistPixels from every seed already chosen. The bound leaves enough peaks for
                     // the remaining slots. If none qualifies, the last allowed index is used
                     // anyway.
                     while (nonSimilarCount < npeaks - (4 - j))
@@ -663,7 +663,7 @@ namespace Waves
                         for (int i = 0; i < j; i++)
                             if ((tempDouble = Math.Abs(peakPosIndex[nonSimilarCount] - peakPosIndex[i])) < similarityDistance)
                                 similarityDistance = tempDouble;
-                        if (similarityDistance >= minDist_nm)
+                        if (similarityDistance >= minDistPixels)
                             break;
                         nonSimilarCount++;
                     }
@@ -693,13 +693,13 @@ namespace Waves
                 int count = 0;
                 // Total number of four-line combinations, used only for progress. Example: 20
                 // reference lines give 4845.
-                int sum = (int)Statistics.BinominalCoefficient((long)nPixels, 4);    // Number of all combinations
-                for (int i1 = 0; i1 < nPixels; i1++)      // Reference line for the first peak.
+                int sum = (int)Statistics.BinominalCoefficient((long)numRefLines, 4);    // Number of all combinations
+                for (int i1 = 0; i1 < numRefLines; i1++)      // Reference line for the first peak.
                 {
-                    for (int i2 = i1 + 1; i2 < nPixels; i2++) // Reference line for the second peak
+                    for (int i2 = i1 + 1; i2 < numRefLines; i2++) // Reference line for the second peak
                     {
-                        for (int i3 = i2 + 1; i3 < nPixels; i3++) // Reference line for the third peak
-                            for (int i4 = i3 + 1; i4 < nPixels; i4++) // Reference line for the fourth peak
+                        for (int i3 = i2 + 1; i3 < numRefLines; i3++) // Reference line for the third peak
+                            for (int i4 = i3 + 1; i4 < numRefLines; i4++) // Reference line for the fourth peak
                             // Hint: none of the following steps change the measurement data.
                             // I.e. peakPosIndex[i] is constant throughout following procedure.
                             {
@@ -773,7 +773,7 @@ namespace Waves
                                 // Add the other peaks to "predict" their position.
                                 int k, index;
                                 double distance;
-                                int minIndex;
+                                int worstIndex;
                                 // Each remaining peak is assigned to the reference line nearest
                                 // its predicted wavelength. Several peaks may land on the same
                                 // line; these count as bad peaks below.
@@ -783,7 +783,7 @@ namespace Waves
                                     distance = Double.MaxValue;
                                     temp = peakPosIndex[k];
                                     temp2 = (c3 * temp * temp * temp + c2 * temp * temp + c1 * temp + c0);
-                                    for (int k3 = 0; k3 < nPixels; k3++) // Find nearest of the reference lines
+                                    for (int k3 = 0; k3 < numRefLines; k3++) // Find nearest of the reference lines
                                         if ( (tempDouble=Math.Abs(temp2 - refLines[k3])) < distance)
                                         {
                                             distance = tempDouble;
@@ -805,7 +805,7 @@ namespace Waves
                                     c1 = cf.Coeff(1);
                                     c0 = cf.Coeff(0);
 
-                                    minIndex = -1;
+                                    worstIndex = -1;
                                     distance = -1;
                                     for (k = 4; k < npeaks; k++)
                                         if (assignedRefLineIndex[k] >= 0)
@@ -815,7 +815,7 @@ namespace Waves
                                             if (tempDouble > distance)
                                             {
                                                 distance = tempDouble;
-                                                minIndex = k;
+                                                worstIndex = k;
                                             }
                                         }
 
@@ -825,7 +825,7 @@ namespace Waves
                                         // Marking the peak -1 excludes it from the fit, from the
                                         // deviations and from the duplicate count below. The fit
                                         // is then rebuilt from all remaining points.
-                                        assignedRefLineIndex[minIndex] = -1;
+                                        assignedRefLineIndex[worstIndex] = -1;
                                         cf.Reset();
                                         for (int k2 = 0; k2 < npeaks; k2++)
                                             if (assignedRefLineIndex[k2] >= 0)

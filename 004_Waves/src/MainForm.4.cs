@@ -740,17 +740,16 @@ namespace Waves {
             // that product as seconds.
             if (SpectExpTime > 1.1) { // visible
                 AcquProgressBar.Visible = true;
-                double TotalMs = (DateTime.Now - ExpStartTime).TotalSeconds;
-                // TotalMs holds elapsed seconds. The result is the fraction done in
-                // ten-thousandths, rounded: 0.5 s elapsed of 0.5 × 4 = 2 s gives 2500. Past the
-                // end it stays at 10000.
-                int PBVal = (int)((TotalMs / SpectExpTime) * 10000.0 + 0.5);
+                double elapsedSeconds = (DateTime.Now - ExpStartTime).TotalSeconds;
+                // The fraction done in ten-thousandths, rounded: 0.5 s elapsed of 0.5 × 4 = 2 s
+                // gives 2500. Past the end it stays at 10000.
+                int PBVal = (int)((elapsedSeconds / SpectExpTime) * 10000.0 + 0.5);
                 if (PBVal > 10000) { PBVal = 10000; }
                 // Setting a higher value and then stepping back makes the bar show the target at
                 // once instead of animating slowly toward it.
                 AcquProgressBar.Value = PBVal + 1; // increment to lowest possible value (10000) which is PBVal
                 AcquProgressBar.Value = PBVal; // got desired value with real animation
-                if ((SpectExpTime - TotalMs) > 0.1) {
+                if ((SpectExpTime - elapsedSeconds) > 0.1) {
                     // While more than 0.1 s of exposure remains, the next tick is skipped.
                     SkipNextTimerEvent = true; // if expousre not finished: prevent event from being called again immediately.
                 }

@@ -201,25 +201,25 @@ namespace Waves
                     // and the controls are left as they are.
                     if((Spectr!= null) && (Spectr.IsOpen) && !AcquInProgress)
                     {
-                        bool DeviceStatusChanged = false;
+                        bool deviceRemoved = false;
                         // For these two types, the device path in the message is compared
                         // case-insensitively with the open device's path. Unplugging any other
                         // device is then ignored. All other types decide through
                         // CheckDeviceRemoved.
                         if(Spectr is RgbSpectrometer)
                         {
-                            DeviceStatusChanged = string.Compare(DeviceNotification.GetDevicePath(m), (Spectr as RgbSpectrometer).DevicePath, true) == 0;
+                            deviceRemoved = string.Compare(DeviceNotification.GetDevicePath(m), (Spectr as RgbSpectrometer).DevicePath, true) == 0;
                         }
                         else if(Spectr is Qstick)
                         {
-                            DeviceStatusChanged = string.Compare(DeviceNotification.GetDevicePath(m), (Spectr as Qstick).DevicePath, true) == 0;
+                            deviceRemoved = string.Compare(DeviceNotification.GetDevicePath(m), (Spectr as Qstick).DevicePath, true) == 0;
                         }
                         else
                         {
-                            DeviceStatusChanged = Spectr.CheckDeviceRemoved();
+                            deviceRemoved = Spectr.CheckDeviceRemoved();
                         }
 
-                        if (DeviceStatusChanged == true)
+                        if (deviceRemoved == true)
                         {
                             DeviceStatusLabel.Text = "Spectrometer was removed";
                             // Spectr stays non-null but closed. DriverChanged tests IsOpen, so it
@@ -510,9 +510,9 @@ namespace Waves
             {
             // A driver that is held but closed counts as no device, for example after a removal in
             // WndProc.
-            bool PlugdriverOpen = Spectr != null && Spectr.IsOpen;
+            bool deviceOpen = Spectr != null && Spectr.IsOpen;
 
-            if(PlugdriverOpen)
+            if(deviceOpen)
             {
                 ConnectButton.Image = Properties.Resources.DisconnectButton;
                 ConnectButton.Text = "Close " + Spectr.ModelName;                                                  
@@ -523,32 +523,32 @@ namespace Waves
                 ConnectButton.Text = "Open Device";
             }
 
-            closeDeviceMainMenu.Enabled = PlugdriverOpen;
+            closeDeviceMainMenu.Enabled = deviceOpen;
             
-            calibrateSensitivityMainMenu.Enabled = PlugdriverOpen;
-            calibratePowerMainMenu.Enabled = PlugdriverOpen;
-            CalibrateNonlinearityMainMenu.Enabled = PlugdriverOpen;
-            photonTransferCurveMainMenu.Enabled = PlugdriverOpen;
-            climateChangeMainMenu.Enabled = PlugdriverOpen;
-            laserControlMainMenu.Enabled = PlugdriverOpen;
-            noiseAnalysisMainMenu.Enabled = PlugdriverOpen;
-            LoadDarkSpectraMainMenu.Enabled = PlugdriverOpen;
-            addSensitivitySmoothingToSpectrumListMainMenu.Enabled = PlugdriverOpen;
-            AddSensitivityToSpectrumMainMenu.Enabled = PlugdriverOpen;
-            measureExposureTimeSeriesToolStripMenuItem.Enabled = PlugdriverOpen;
-            selectProcessingStepsMainMenu.Enabled = PlugdriverOpen;
-            showDevicePropertiesToolStripMenuItem.Enabled = PlugdriverOpen;            
+            calibrateSensitivityMainMenu.Enabled = deviceOpen;
+            calibratePowerMainMenu.Enabled = deviceOpen;
+            CalibrateNonlinearityMainMenu.Enabled = deviceOpen;
+            photonTransferCurveMainMenu.Enabled = deviceOpen;
+            climateChangeMainMenu.Enabled = deviceOpen;
+            laserControlMainMenu.Enabled = deviceOpen;
+            noiseAnalysisMainMenu.Enabled = deviceOpen;
+            LoadDarkSpectraMainMenu.Enabled = deviceOpen;
+            addSensitivitySmoothingToSpectrumListMainMenu.Enabled = deviceOpen;
+            AddSensitivityToSpectrumMainMenu.Enabled = deviceOpen;
+            measureExposureTimeSeriesToolStripMenuItem.Enabled = deviceOpen;
+            selectProcessingStepsMainMenu.Enabled = deviceOpen;
+            showDevicePropertiesToolStripMenuItem.Enabled = deviceOpen;            
 
-            UserDataMainMenu.Enabled = PlugdriverOpen && Spectr is CalibratedSpectrometer;
-            LoadSensitivityFileMainMenu.Enabled = PlugdriverOpen && Spectr is CalibratedSpectrometer;
+            UserDataMainMenu.Enabled = deviceOpen && Spectr is CalibratedSpectrometer;
+            LoadSensitivityFileMainMenu.Enabled = deviceOpen && Spectr is CalibratedSpectrometer;
 
-            setWavelengthRangeMainMenu.Enabled = PlugdriverOpen && Spectr is ScanningSpectrometer;
-            customConfigurationMainMenu.Enabled = PlugdriverOpen;
-            temperatureControlMainMenu.Enabled = PlugdriverOpen && Spectr is ITemperatureControlled;
+            setWavelengthRangeMainMenu.Enabled = deviceOpen && Spectr is ScanningSpectrometer;
+            customConfigurationMainMenu.Enabled = deviceOpen;
+            temperatureControlMainMenu.Enabled = deviceOpen && Spectr is ITemperatureControlled;
 
             // The exposure limits and the wavelength scale are read only from an open driver,
             // since both dereference Spectr.
-            if(PlugdriverOpen)
+            if(deviceOpen)
             {
                 AcquState = AcquisitionState.Idle;
                 ExposureLimitsChanged();
@@ -614,7 +614,7 @@ namespace Waves
                        && Spectr.NumIOPins > 0 && Properties.Settings.Default.ShowPinStateButtons;
 
             // The reminder is shown only for an open device.
-            if(PlugdriverOpen)
+            if(deviceOpen)
                 this.RemindTakeBackRefSpectrum();
 			
 			if(customLightSourceControl != null)

@@ -354,9 +354,9 @@ namespace Waves
             {
                 foreach (string vendorProductID in VendorProductIDs)
                 {
-                    string[] HiDDevicePaths = WinUsbInterface.
+                    string[] usbDevicePaths = WinUsbInterface.
                         GetUsbDevicePaths(vendorProductID, InterfaceClassGuid);
-                    foreach (string s in HiDDevicePaths)
+                    foreach (string s in usbDevicePaths)
                         if (s == devicePath)
                             return false;
                 }
