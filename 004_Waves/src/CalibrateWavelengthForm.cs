@@ -313,13 +313,13 @@ namespace Waves {
       Bitmap bmp = new Bitmap(w, h);
       Graphics g = Graphics.FromImage(bmp);
       g.FillRectangle(SystemBrushes.Control, 0, 0, w, h);
-      g.FillRectangle(Brushes.White, BrdrLeft, 8, w - BrdrLeft - BrdrRight, h - 8 - BrdrBottom);
-      g.DrawRectangle(Pens.Black, BrdrLeft, 8, w - BrdrLeft - BrdrRight, h - 8 - BrdrBottom);
+      g.FillRectangle(Brushes.White, BrdrLeft, BrdrTop, w - BrdrLeft - BrdrRight, h - BrdrTop - BrdrBottom);
+      g.DrawRectangle(Pens.Black, BrdrLeft, BrdrTop, w - BrdrLeft - BrdrRight, h - BrdrTop - BrdrBottom);
       float xmin = (float) refLines[0] - 50f, xmax = (float) refLines[refLines.Length - 1] + 50f;
       float ymin = 0f, ymax = data.Length;
       float gridX = 100f, gridY = 100f;  // in data units
       try {
-        int wdraw = w - BrdrLeft - BrdrRight - 1, hdraw = h - 8 - BrdrBottom - 1;
+        int wdraw = w - BrdrLeft - BrdrRight - 1, hdraw = h - BrdrTop - BrdrBottom - 1;
         // x maps wavelength and y maps pixel. m22 is negative so pixel 0 sits at the bottom. For a
         // 563-px-wide plot over 400..900 nm, m11 = 1.126 px/nm. m11, m22, dx and dy stay in fields
         // for hit-testing in pictureBox1_MouseClick.
@@ -349,10 +349,10 @@ namespace Waves {
 #region y
         for (float yval = (float) Math.Ceiling(ymin/gridY)*gridY; yval <= ymax; yval += gridY) {
           yscr = yval * m22 + dy;
-          g.DrawLine(Pens.Black, 48 - 4, yscr, 48, yscr);
+          g.DrawLine(Pens.Black, BrdrLeft - 4, yscr, BrdrLeft, yscr);
           g.DrawLine(Pens.Black, w - BrdrRight + 4, yscr, w - BrdrRight, yscr);
           str = FloatToStringDisplay(yval);
-          g.DrawString(str, font, Brushes.Black, 48 - 7 - g.MeasureString(str, font).Width, yscr - lineheight/2);
+          g.DrawString(str, font, Brushes.Black, BrdrLeft - 7 - g.MeasureString(str, font).Width, yscr - lineheight/2);
         }
         str = "Sensor pixel";
         g.RotateTransform(270f);

@@ -99,7 +99,7 @@ namespace Waves {
             if (Spectr == null) { return; }
             
             try {
-                for (int pin = 0; pin < 5; pin++) {
+                for (int pin = 0; pin < MaxNumIOPins; pin++) {
                     // Images 0 to 4 show the low state and 5 to 9 the high state of pins 0 to 4.
                     // The level is read back after writing, so the image shows what the device
                     // reports. Errors are ignored.
@@ -125,7 +125,7 @@ namespace Waves {
 
             try {
                 for (int i = 0; i < Spectr.NumIOPins; i++) { // for all existing pins
-                    if (i >= 5) { break; } // only use up to 5 buttons/pins even if more exist
+                    if (i >= MaxNumIOPins) { break; } // only use up to 5 buttons/pins even if more exist
                     switch (Spectr.GetIOPinConfiguration(i)) {
                         case SpectrometerIOConfiguration.writeLow:
                             pinStateButtons[i].Image = pinStateImages[i];

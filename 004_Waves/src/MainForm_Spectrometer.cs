@@ -195,7 +195,7 @@ namespace Waves
             {
                 // WParam carries the kind of device change. Only completed removals are acted on.
                 int DevType = (int)m.WParam;        // WPARAM  wParam  // change type
-                if(DevType==(int)0x8004)     	// DBT_DEVICEREMOVECOMPLETE
+                if(DevType==DeviceNotification.DBT_DEVICEREMOVECOMPLETE)
                 {
                     // During an exposure a removal is not handled here, so the driver stays open
                     // and the controls are left as they are.
@@ -602,7 +602,7 @@ namespace Waves
                 climateChangeForm.Spectrometer = Spectr;
 
             // update pin state buttons
-            for(int pincount = 0; pincount < 5; pincount++)
+            for(int pincount = 0; pincount < MaxNumIOPins; pincount++)
                 pinStateButtons[pincount].Visible
                     = Spectr != null && Spectr.IsOpen && pincount < Spectr.NumIOPins 
                     && Properties.Settings.Default.ShowPinStateButtons;

@@ -646,7 +646,7 @@ namespace Waves
                 if (isOpen)
                     return (SpectrometerStatus)(ReadInteger(CommandCodes.GetStatus) & 0xff);
                 else
-                    return (SpectrometerStatus)(-4);
+                    return SpectrometerStatus.Closed;
             }
         }
 

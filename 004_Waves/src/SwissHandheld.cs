@@ -285,7 +285,7 @@ namespace Waves
             
         }
         public override void Close() {
-            SetStatus((SpectrometerStatus)(-4));
+            SetStatus(SpectrometerStatus.Closed);
             if (isOpen) {
                 lock (usb) {
                     if (LaserTimeoutThread != null) {
@@ -320,7 +320,7 @@ namespace Waves
                     return false;
                 }
             }
-            SetStatus((SpectrometerStatus)(-4));
+            SetStatus(SpectrometerStatus.Closed);
             usb.Close();
             isOpen = false;
             return true;
@@ -348,7 +348,7 @@ namespace Waves
             if (!this.isOpen) {
                 throw new InvalidOperationException("Device connection is closed.");
             }
-            SetStatus((SpectrometerStatus)(-4));
+            SetStatus(SpectrometerStatus.Closed);
             try {
                 WriteInteger(CommandCodes.StartFirmwareUpdate, password);
             } catch { }
