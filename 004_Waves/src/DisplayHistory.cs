@@ -1043,7 +1043,7 @@ namespace Waves
 				// "Points" suppresses the lines, "Lines" suppresses the points, and "Both" draws
 				// both.
 				if (!PointsRadioButton.Checked)
-					diagram.DrawLinesFromArray(Pens.Red, xData, yData, 0, (int)DataSet.Count, CurveStyle.Lines);
+					diagram.DrawLinesFromArray(Pens.Red, xData, yData, 0, DataSet.Count, CurveStyle.Lines);
 
 				if (!LinesRadioButton.Checked)
 				{

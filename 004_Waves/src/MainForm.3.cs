@@ -179,7 +179,7 @@ namespace Waves
                                 // same pixel add up.
                                 if (j == numpix - 1 || wl - dataSet.Lambdas.Lambda[j] <= dataSet.Lambdas.Lambda[j + 1] - wl)
                                 {
-                                    calibrationlines.Value[j] += (double)intens;
+                                    calibrationlines.Value[j] += intens;
                                     break;
                                 }
                             }

@@ -144,9 +144,9 @@ namespace Waves
                 while (num >= 0);
                 // Only a CalibratedSpectrometer is checked for overload. A LoadLevel above 1 only
                 // warns, and the spectrum is still accepted.
-                if (Spectr as CalibratedSpectrometer is CalibratedSpectrometer)
+                if (Spectr is CalibratedSpectrometer)
                 {
-                    if ((Spectr as CalibratedSpectrometer as Spectrometer).LoadLevel > 1)
+                    if (Spectr.LoadLevel > 1)
                     {
                         MessageBox.Show("Sensor overload. Please reduce the exposure time and take a new " + specstr + " spectrum." + Environment.NewLine + Environment.NewLine +
                             "You can ignore this warning, but using this " + specstr + " spectrum may cause inaccurate measurements.", "Sensor overload", MessageBoxButtons.OK, MessageBoxIcon.Error);
