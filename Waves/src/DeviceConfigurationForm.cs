@@ -114,13 +114,14 @@ namespace Waves {
             if (spectr.NumIOPins > 0) {
                 IOPortGroupBox.Visible = true;
                 NothingLabel.Visible = false;
+                // Pins are numbered from zero; e.g. 4 pins give a trigger pin range of 0..3. Set
+                // before InitIOPort loads the trigger pin into the control.
+                TriggerPinNumericUpDown.Maximum = spectr.NumIOPins - 1;
                 InitIOPort();
                 timer1.Enabled = true;
 
                 //external trigger
                 ExternalTriggerGroupBox.Visible = spectr.CanUseExternalTrigger;
-                // Pins are numbered from zero; e.g. 4 pins give a trigger pin range of 0..3.
-                TriggerPinNumericUpDown.Maximum = spectr.NumIOPins - 1;
             }
 
             //trigger options

@@ -269,8 +269,13 @@ namespace Waves
                         MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
 
-                laser.Close();
-                laser = null;
+                // A switch-off that failed above has already closed the driver through the
+                // SwitchedOnChanged handler.
+                if (laser != null)
+                {
+                    laser.Close();
+                    laser = null;
+                }
             }
 
             LaserIsOpenChanged();
@@ -420,7 +425,7 @@ namespace Waves
             {
                 powerButtonControl1.SwitchedOn = laser.Enabled;
 
-                if (laser.Status != LightSourceStatusFlags.NoError)
+                if (laser.Status == LightSourceStatusFlags.NoError)
                 {
                     indicatorControl1.State = IndicatorState.Off;
                 }

@@ -292,6 +292,30 @@ namespace Waves.Tests
                 Assert.Equal(SpectrometerProcessing.SensitivitySmoothing, device.ProcessingSteps & (SpectrometerProcessing.SensitivitySmoothing | SpectrometerProcessing.CorrectNonlinearity));
                 form.Close();
             }
+            // Five pins, the trigger on the last one: the form loads the pin into its range 0..4.
+            using (DeviceConfigurationForm config = new DeviceConfigurationForm { Spectr = new FivePinSpectrometer { ExternalTriggerSource = 4 } })
+            {
+                config.Show();
+                Assert.Equal(4, Field<NumericUpDown>(config, "TriggerPinNumericUpDown").Value);
+            }
+        }
+
+        /// <summary>A simulated spectrometer with five I/O pins and an external trigger input.</summary>
+        private class FivePinSpectrometer : SimulatedSpectrometer
+        {
+            public FivePinSpectrometer() { numIOPins = 5; }
+            public override bool CanUseExternalTrigger { get { return true; } }
+        }
+
+        /// <summary>A switched-on laser with an error flag whose switch-off fails, as when its connection is lost.</summary>
+        private class FailingLaser : SimulatedLaser
+        {
+            public FailingLaser() { type = LightSourceType.QuasarQS4RN50S1A; status = (LightSourceStatusFlags)1; enabled = true; }
+            public override bool Enabled
+            {
+                get { return enabled; }
+                set { if (!value) throw new InvalidOperationException("Device connection is closed."); }
+            }
         }
 
         [Fact]
@@ -339,6 +363,7 @@ namespace Waves.Tests
                     Assert.True(PumpUntil(() => light.Laser != null));
                 }));
                 Assert.IsType<SimulatedLaser>(light.Laser);
+                Assert.Equal(IndicatorState.Off, Field<IndicatorControl>(light, "indicatorControl1").State);
                 Field<ValueSlider>(light, "PowerSlider").Value = 50;
                 Call(Field<PowerButtonControl>(light, "powerButtonControl1"), "OnClick", EventArgs.Empty);
                 Assert.True(light.Laser.Enabled);
@@ -359,6 +384,23 @@ namespace Waves.Tests
                 form.Close();
                 Assert.Null(light.Laser);
                 Assert.Null(Field<AdjustableLightSource>(control, "laser"));
+            }
+            // The error shows red; a failed switch-off on closing is reported and the driver closed all the same.
+            using (LightSourceControlForm light = new LightSourceControlForm())
+            {
+                typeof(LightSourceControlForm).GetField("laser", Members).SetValue(light, new FailingLaser());
+                Call(light, "timer_Tick", light, EventArgs.Empty);
+                Assert.Equal(IndicatorState.Red, Field<IndicatorControl>(light, "indicatorControl1").State);
+                List<string> shown = new List<string>();
+                Assert.Empty(WithDialogs(f =>
+                {
+                    if (f.GetType().Name != "MessageBoxForm") return false;
+                    shown.Add(f.Text);
+                    f.DialogResult = DialogResult.Yes;
+                    return true;
+                }, light.CloseDriver));
+                Assert.Contains("Light source error", shown);
+                Assert.Null(light.Laser);
             }
         }
 
